@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Ipc;
+using IpcChannel = System.Runtime.Remoting.Channels.Ipc.IpcChannel;
+
+namespace Telmeria.Sysatia.Sync
+{
+    /// <summary>
+    /// Lets a later launch hand its command-line arguments to the instance already running.
+    /// </summary>
+    public interface ISingleInstanceApp
+    {
+        // This method will be called after the main program has already started
+        bool SignalExternalCommandLineArgs(IList<string> args);
+    }
+}
