@@ -109,14 +109,14 @@ namespace Telmeria.Sysatia.Sync.ViewModel
 					backupStatus = BackupStatus.NoStatus;
 				}
 				// Folders with no backup role are offered as backup candidates only while
-				// connected; while Paused they get the separate Backuping candidate status.
+				// connected; while Paused they cannot be backed up.
 				if (backupStatus == BackupStatus.NoStatus)
 				{
 					IFileInfo info = PlatformManager.Instance.FileSystem.Info(absolutePath);
 					var sysatiaState = Model.Instance.StateManager.CurrentState;
 					if (sysatiaState > StateManager.State.Disconnected && info.Exists && info.Folder)
 						backupStatus = sysatiaState == StateManager.State.Paused 
-							? BackupStatus.IsBackupingCandidate : BackupStatus.IsBackupCandidate;
+							? BackupStatus.CannotCreateBackup : BackupStatus.CanCreateBackup;
 				}
 			} catch ( Exception ex ) {
 				Log.Main.Error( "Cannot give status for file {0}: {1}", absolutePath, ex );
