@@ -122,6 +122,8 @@ namespace Telmeria.Sysatia.Sync
 		void RunPass()
 		{
 			var session = Session;
+			if (StateManager.CurrentState != StateManager.State.Starting)
+				StateManager.ChangeState(StateManager.State.Started);
 			lock (Status)
 				Status = new SynchronizationStatus();
 			StateManager.IsIndexing = true;
