@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Telmeria.Sysatia.Interface.Constant;
+using Telmeria.Sysatia.Sync;
+using Telmeria.Sysatia.Sync.AI.Publication;
+using Telmeria.Sysatia.Sync.IPC;
+using Telmeria.Sysatia.Sync.ViewModel;
+using Telmeria.Sysatia.Sync.ViewModel.SelectiveSync;
+using Xunit;
+
+namespace Sysatia.Tests
+{
+	public class SyncTests
+	{
+		static string ServerFile(TestClient client, string container, string relativePath)
+		{
+			var accounts = Directory.GetDirectories(Path.Combine(client.Server, "accounts")).Single();
+			return Path.Combine(accounts, "containers", container, "files", relativePath);
+		}
+
+		[Fact]
+		public void LocalFileReachesTheServerAndAnotherClient()
+		{
+			var a = TestClient.Fresh().LogIn();
+			a.Write("docs/note.txt", "hello");
+			var events = new List<SynchonizationStatusEventArgs>();
+			Model.Instance.SynchronizationStatusEvent += (s, e) => events.Add(e);
+			TestClient.Synchronize();
+			Assert.Equal("hello", File.ReadAllText(ServerFile(a, "default", "docs/note.txt")));
+			Assert.Contains(events, e => e.Status == SynchonizationStatusEventArgs.eStatus.Modified && e.Target.RelativePath == "docs/note.txt");
+			Assert.Equal(1, Model.Instance.ApiProxy.GetSynchronizationStatus().CompletedUploads);
+
+			var b = a.Other("b").Use().LogIn();
+			Assert.Equal("hello", File.ReadAllText(Path.Combine(b.Folder, "docs", "note.txt")));
+		}
+
+		[Fact]
+		public void DeletionsTravelBothWaysAcrossRestarts()
+		{
+			var a = TestClient.Fresh().LogIn();
+			a.Write("one.txt", "1");
+			a.Write("two.txt", "2");
+			TestClient.Synchronize();
+			var b = a.Other("b").Use().LogIn();
+			File.Delete(Path.Combine(b.Folder, "one.txt"));
+			TestClient.Synchronize();
+			Assert.False(File.Exists(ServerFile(a, "default", "one.txt")));
+
+			a.Use();
+			TestClient.WaitForPass(() => Model.Instance.Login());
+			Assert.False(File.Exists(Path.Combine(a.Folder, "one.txt")));
+			Assert.Contains(Directory.GetFiles(Path.Combine(a.Root, "data", "Trash", "files")), f => f.EndsWith("one.txt"));
+			Assert.True(File.Exists(ServerFile(a, "default", "two.txt")));
+		}
+
+		[Fact]
+		public void EditsOnBothSidesAreAConflictKeepingBothCopies()
+		{
+			var a = TestClient.Fresh().LogIn();
+			a.Write("plan.txt", "v1");
+			TestClient.Synchronize();
+			var b = a.Other("b").Use().LogIn();
+			b.Write("plan.txt", "from b");
+			TestClient.Synchronize();
+			a.Use();
+			a.Write("plan.txt", "from a, longer");
+			ConflictEventArgs conflict = null;
+			Model.Instance.ConflictEvent += (s, e) => conflict = e;
+			TestClient.WaitForPass(() => Model.Instance.Login());
+			Assert.Equal("plan.txt", conflict.First.RelativePath);
+			Assert.Equal("from b", File.ReadAllText(Path.Combine(a.Folder, "plan.txt")));
+			Assert.Equal("from a, longer", File.ReadAllText(conflict.Second.LocalPath));
+			Assert.True(File.Exists(ServerFile(a, "default", conflict.Second.RelativePath)));
+		}
+
+		[Fact]
+		public void ExcludedFoldersAndSystemFilesStayLocal()
+		{
+			var a = TestClient.Fresh().LogIn();
+			a.Write("private/diary.txt", "secret");
+			a.Write("shared/Thumbs.db", "x");
+			a.Write("shared/ok.txt", "ok");
+			var dir = Model.Instance.PathController.GetSynchronizedDirByName("default");
+			var selective = new SelectiveSyncViewModel(dir, null);
+			selective.Folders.Single(f => f.Path == "private").IsChecked = false;
+			selective.Apply();
+			Assert.True(selective.HasChanged);
+			selective.Save();
+			TestClient.Synchronize();
+			Assert.False(File.Exists(ServerFile(a, "default", "private/diary.txt")));
+			Assert.False(File.Exists(ServerFile(a, "default", "shared/Thumbs.db")));
+			Assert.True(File.Exists(ServerFile(a, "default", "shared/ok.txt")));
+			a.Use();
+			TestClient.WaitForPass(() => Model.Instance.Login());
+			Assert.Equal(new[] { "private" }, Model.Instance.PathController.GetSynchronizedDirByName("default").UserFilters.ExcludedFolders);
+		}
+
+		[Fact]
+		public void BackupKeepsOldVersionsAndDownloadsIntoAnEmptyFolder()
+		{
+			var a = TestClient.Fresh().LogIn();
+			var source = Path.Combine(a.Root, "photos");
+			Directory.CreateDirectory(Path.Combine(source, "2024"));
+			File.WriteAllText(Path.Combine(source, "2024", "cat.txt"), "v1");
+			var backup = Model.Instance.PathController.CreateBackup(source, "Photos", BackupFrequency.Monthly, 2, BackupDeletedFilesHandling.Keep);
+			TestClient.WaitForPass(() => Model.Instance.QueueSynchronization(backup.File));
+			Assert.NotNull(backup.LastBackup);
+			foreach (var content in new[] { "v2", "v3", "v4" }) {
+				File.WriteAllText(Path.Combine(source, "2024", "cat.txt"), content);
+				File.SetLastWriteTimeUtc(Path.Combine(source, "2024", "cat.txt"), DateTime.UtcNow.AddMinutes(content[1]));
+				TestClient.WaitForPass(() => Model.Instance.QueueSynchronization(backup.File));
+			}
+			Assert.Equal(2, backup.GetOldVersions("2024/cat.txt").Count());
+			File.Delete(Path.Combine(source, "2024", "cat.txt"));
+			TestClient.WaitForPass(() => Model.Instance.QueueSynchronization(backup.File));
+
+			var target = Path.Combine(a.Root, "restore");
+			Model.Instance.DownloadBackup(backup, target).Wait();
+			Assert.Equal("v4", File.ReadAllText(Path.Combine(target, "2024", "cat.txt")));
+			Assert.True(backup.GetStatistics(System.Threading.CancellationToken.None).Result.BytesUsed >= 6);
+
+			Model.Instance.DeleteBackup(backup);
+			Assert.Empty(Model.Instance.PathController.Backups);
+		}
+
+		[Fact]
+		public void BackupDeletesFilesWhenItsPolicySays()
+		{
+			var a = TestClient.Fresh().LogIn();
+			var source = Path.Combine(a.Root, "work");
+			Directory.CreateDirectory(source);
+			File.WriteAllText(Path.Combine(source, "old.txt"), "x");
+			var backup = Model.Instance.PathController.CreateBackup(source, "Work", BackupFrequency.Daily, 0, BackupDeletedFilesHandling.Delete);
+			TestClient.WaitForPass(() => Model.Instance.QueueSynchronization(backup.File));
+			Assert.True(File.Exists(ServerFile(a, backup.Name, "old.txt")));
+			File.Delete(Path.Combine(source, "old.txt"));
+			TestClient.WaitForPass(() => Model.Instance.QueueSynchronization(backup.File));
+			Assert.False(File.Exists(ServerFile(a, backup.Name, "old.txt")));
+			Assert.Throws<ArgumentException>(() => Model.Instance.PathController.CreateBackup(source, "Work", BackupFrequency.Daily, 0, BackupDeletedFilesHandling.Delete));
+			Assert.Throws<RootPathController.NestedSyncException>(() => Model.Instance.PathController.CreateBackup(Path.Combine(a.Folder), "Hub", BackupFrequency.Daily, 0, BackupDeletedFilesHandling.Delete));
+		}
+
+		[Fact]
+		public void PublishThenUnpublish()
+		{
+			var a = TestClient.Fresh().LogIn();
+			var path = a.Write("report.txt", "public");
+			TestClient.Synchronize();
+			var kinds = new List<PublicationEventKind>();
+			Model.Instance.Publication.PublicationEvent += (s, e) => kinds.Add(e.Kind);
+			var url = Model.Instance.Publication.WebPublish(path, 3);
+			Assert.Equal("public", File.ReadAllText(new Uri(url).LocalPath));
+			Assert.Equal(url, Model.Instance.Publication.GetPublishUrl(path));
+			Assert.True(Model.Instance.Publication.PublishedFiles.Single().EndDate > DateTime.UtcNow.AddDays(2));
+			Assert.Null(Model.Instance.Publication.WebPublish(path));
+			Model.Instance.Publication.Unpublish(path);
+			Model.Instance.Publication.Unpublish(path);
+			Assert.False(File.Exists(new Uri(url).LocalPath));
+			Assert.Null(Model.Instance.Publication.GetPublishUrl(path));
+			Assert.Equal(new[] { PublicationEventKind.Published, PublicationEventKind.AlreadyPublished, PublicationEventKind.Unpublished, PublicationEventKind.NotPublished }, kinds.ToArray());
+		}
+
+		[Fact]
+		public void ItemStatusOfSynchronizedChangedExcludedAndBackedUpPaths()
+		{
+			var a = TestClient.Fresh().LogIn();
+			var synced = a.Write("done.txt", "1");
+			a.Write("skip/x.txt", "x");
+			var dir = Model.Instance.PathController.GetSynchronizedDirByName("default");
+			dir.UserFilters.ExcludedFolders = new[] { "skip" };
+			dir.Save();
+			TestClient.Synchronize();
+			var backupFolder = Path.Combine(a.Root, "backed");
+			Directory.CreateDirectory(backupFolder);
+			File.WriteAllText(Path.Combine(backupFolder, "b.txt"), "b");
+			Model.Instance.PathController.CreateBackup(backupFolder, "Backed", BackupFrequency.Weekly, 0, BackupDeletedFilesHandling.Keep);
+
+			var ipc = new CommonIPC();
+			var status = ipc.GetItemStatus(synced);
+			Assert.Equal(SyncStatus.Synchronized, status.Status);
+			Assert.True(status.CanBePublished);
+			Assert.Equal(SyncStatus.Unsynchronized, ipc.GetItemStatus(a.Write("new.txt", "n")).Status);
+			Assert.Equal(SyncStatus.NoStatus, ipc.GetItemStatus(Path.Combine(a.Folder, "skip", "x.txt")).Status);
+			Assert.Equal(BackupStatus.IsBackupContent, ipc.GetItemStatus(Path.Combine(backupFolder, "b.txt")).BackupStatus);
+			Assert.Equal(BackupStatus.IsBackupRoot, ipc.GetItemStatus(backupFolder).BackupStatus);
+			Assert.Equal(BackupStatus.CanCreateBackup, ipc.GetItemStatus(a.Root).BackupStatus);
+			Model.Instance.StateManager.IsPaused = true;
+			Assert.Equal(BackupStatus.CannotCreateBackup, ipc.GetItemStatus(a.Root).BackupStatus);
+		}
+	}
+}
