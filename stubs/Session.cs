@@ -307,7 +307,7 @@ namespace Telmeria.WS
 				? Directory.EnumerateFiles(containers, "*", SearchOption.AllDirectories)
 					.Where(f => Path.GetFileName(f) != "container.txt").Sum(f => new FileInfo(f).Length)
 				: 0;
-			return Tuple.Create(used, long.Parse(_account["Quota"]));
+			return Tuple.Create(used, long.Parse(WebService.ReadProperties(Path.Combine(_folder, "account.txt"))["Quota"]));
 		}
 
 		public void ResendActivationMail()

@@ -189,5 +189,46 @@ namespace Sysatia.Tests
 			Model.Instance.StateManager.IsPaused = true;
 			Assert.Equal(BackupStatus.CannotCreateBackup, ipc.GetItemStatus(a.Root).BackupStatus);
 		}
+			[Fact]
+		public void LoginReportsNewGoneAndMissingHubs()
+		{
+			var a = TestClient.Fresh().LogIn();
+			Model.Instance.Session.CreateContainer("work", "Sync", null);
+			InitializationDoneEventArgs init = null;
+			Model.Instance.InitializationDoneEvent += (s, e) => init = e;
+			TestClient.WaitForPass(() => Model.Instance.Login());
+			Assert.Equal("work", init.NewSynchronizedDirs.Single().Name);
+			var work = Model.Instance.PathController.GetSynchronizedDirByName("work");
+			work.LocalPath = Directory.CreateDirectory(Path.Combine(a.Root, "work")).FullName;
+			work.IsActive = true;
+			work.Save();
+			Directory.Delete(a.Folder, true);
+			TestClient.WaitForPass(() => Model.Instance.Login());
+			Assert.Equal("default", init.SyncPathMissingSynchronizedDirs.Single().Name);
+			Model.Instance.Session.DeleteContainer("work");
+			TestClient.WaitForPass(() => Model.Instance.Login());
+			Assert.Equal(new[] { "work" }, init.DeletedSynchronizedDirs);
+		}
+
+		[Fact]
+		public void UploadsPastTheQuotaAreReportedAndSpeedLimitsHold()
+		{
+			var a = TestClient.Fresh().LogIn();
+			var account = Directory.GetFiles(Path.Combine(a.Server, "accounts"), "account.txt", SearchOption.AllDirectories).Single();
+			File.WriteAllText(account, File.ReadAllText(account).Replace("Quota=" + Telmeria.WS.WebService.DEFAULT_QUOTA, "Quota=10"));
+			a.Write("big.txt", new string('x', 40));
+			var statuses = new List<SynchonizationStatusEventArgs.eStatus>();
+			Model.Instance.SynchronizationStatusEvent += (s, e) => statuses.Add(e.Status);
+			TestClient.WaitForPass(() => Model.Instance.Login());
+			Assert.Contains(SynchonizationStatusEventArgs.eStatus.QuotaExceeded, statuses);
+
+			File.WriteAllText(account, File.ReadAllText(account).Replace("Quota=10", "Quota=1000000"));
+			GlobalOptions.Instance.UploadSpeedLimit = 20000;
+			a.Write("big.txt", new string('x', 40000));
+			var started = DateTime.UtcNow;
+			TestClient.Synchronize();
+			Assert.True(DateTime.UtcNow - started > TimeSpan.FromSeconds(1.5));
+			Assert.True(File.Exists(ServerFile(a, "default", "big.txt")));
+		}
 	}
 }
