@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+using System.Linq;
+using Telmeria.Sysatia.Interface.Constant;
+using Telmeria.Sysatia.Sync;
+using Telmeria.Sysatia.Sync.IPC;
+using Xunit;
+
+namespace Sysatia.Tests
+{
+	public class ShellExtensionTests
+	{
+		[Fact]
+		public void ExtensionGetsStatusPublishesAndRestoresOldVersions()
+		{
+			var a = TestClient.Fresh().LogIn();
+			var file = a.Write("shared.txt", "s");
+			TestClient.Synchronize();
+			ShellExtensionIPC.StartServer();
+			var ipc = (IShellExtensionIPC)Activator.GetObject(typeof(IShellExtensionIPC), IPCConstants.SHELLEXT_URL);
+
+			int status, backupStatus;
+			bool published, canBePublished;
+			ipc.GetItemStatus(file, out status, out backupStatus, out published, out canBePublished);
+			Assert.Equal((int)SyncStatus.Synchronized, status);
+			Assert.True(canBePublished);
+			Assert.False(published);
+			ipc.Publish(file);
+			ipc.GetItemStatus(file, out status, out backupStatus, out published, out canBePublished);
+			Assert.True(published);
+			Assert.StartsWith("file://", ipc.GetPublishUrl(file));
+
+			var folder = Directory.CreateDirectory(Path.Combine(a.Root, "kept")).FullName;
+			var kept = Path.Combine(folder, "k.txt");
+			File.WriteAllText(kept, "old");
+			var backup = Model.Instance.PathController.CreateBackup(folder, "Kept", BackupFrequency.Monthly, 3, BackupDeletedFilesHandling.Keep);
+			TestClient.WaitForPass(() => ipc.IncrementBackup(folder));
+			File.WriteAllText(kept, "new content");
+			TestClient.WaitForPass(() => ipc.IncrementBackup(folder));
+			var versions = ipc.GetOlderVersions(kept);
+			Assert.Single(versions);
+			Assert.Throws<ArgumentException>(() => ipc.DownloadOlderVersion(7));
+			ipc.DownloadOlderVersion(versions[0].Item1);
+			Assert.Equal("new content", File.ReadAllText(kept));
+			var restored = Directory.GetFiles(folder).Single(f => f != kept);
+			Assert.Equal("old", File.ReadAllText(restored));
+
+			var other = Directory.CreateDirectory(Path.Combine(a.Root, "other")).FullName;
+			ipc.CreateBackup(other);
+			var created = Model.Instance.PathController.Backups.Single(b => b.DisplayName == "other");
+			Assert.Equal(BackupFrequency.Monthly, created.Frequency);
+			Assert.Equal(0, created.VersionsKept);
+		}
+	}
+}
