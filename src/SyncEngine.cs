@@ -145,9 +145,14 @@ namespace Telmeria.Sysatia.Sync
 			}
 			foreach (var backup in PathController.Backups.Where(b => b.Owned && Directory.Exists(b.LocalPath)
 					&& (queued.Contains(b.Name) || b.IsDue(DateTime.UtcNow)))) {
-				backup.IsWorking = true;
-				backups.Add(backup);
-				ops.AddRange(PlanBackup(session, backup));
+				try {
+					ops.AddRange(PlanBackup(session, backup));
+					backup.IsWorking = true;
+					backups.Add(backup);
+				} catch (Exception ex) when (!(ex is ThreadAbortException)) {
+					Log.Main.Error("Cannot index {0}: {1}", backup.LocalPath, ex);
+					OnStatus(new SynchonizationStatusEventArgs(SynchonizationStatusEventArgs.eStatus.IndexingWholeError, backup.File, ex.Message));
+				}
 			}
 			StateManager.IsIndexing = false;
 			OnStatus(new SynchonizationStatusEventArgs(SynchonizationStatusEventArgs.eStatus.IndexingWholeDone, null));
