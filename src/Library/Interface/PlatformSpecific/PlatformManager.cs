@@ -69,10 +69,12 @@ namespace Telmeria.Sysatia.Sync.Library.Interface.PlatformSpecific
 		public FileSystem FileSystem { get; } = new FileSystem();
 
 		/// <summary>
-		/// Called by the engine when it has changed an item on disk.
+		/// Called by the engine when it has changed an item on disk; a front end that shows items
+		/// refreshes it.
 		/// </summary>
 		public virtual void ItemChanged(string absolutePath)
 		{
+			Telmeria.Utility.Log.Main.FullDebug("Item changed: {0}", absolutePath);
 		}
 	}
 }
