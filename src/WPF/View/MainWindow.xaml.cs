@@ -16,7 +16,6 @@ using Telmeria.Sysatia.Sync.Miscellaneous;
 using System.IO;
 using System.Windows.Interop;
 using System.Security;
-using Telmeria.Sysatia.Sync.Exceptions;
 using System.Security.Permissions;
 using System.Diagnostics;
 using System.ComponentModel;
@@ -69,6 +68,7 @@ namespace Telmeria.Sysatia.Sync.WPF.View
 			this.WindowState = WindowState.Minimized;
 
 			_mainWindowViewModel = new MainWindowViewModel(this);
+			DataContext = _mainWindowViewModel;
 
 			System.Drawing.Icon[] animationIcons = new[]
 			{
@@ -491,16 +491,16 @@ namespace Telmeria.Sysatia.Sync.WPF.View
 				{
 					progress.Add (string.Format ("↑ {0:F1}% ({1}/{2})",
 						status.BytesUploaded * 100.0 / status.TotalBytesToUpload,
-						Measure.GetHumanFriendlyValue (status.BytesUploaded, 1),
-						Measure.GetHumanFriendlyValue (status.TotalBytesToUpload, 1)));
+						Miscellaneous.Measure.GetHumanFriendlyValue (status.BytesUploaded, 1),
+						Miscellaneous.Measure.GetHumanFriendlyValue (status.TotalBytesToUpload, 1)));
 				}
 
 				if (status.TotalBytesToDownload != 0)
 				{
 					progress.Add (string.Format ("↓ {0:F1}% ({1}/{2})",
 						status.BytesDownloaded * 100.0 / status.TotalBytesToDownload,
-						Measure.GetHumanFriendlyValue (status.BytesDownloaded, 1),
-						Measure.GetHumanFriendlyValue (status.TotalBytesToDownload, 1)));
+						Miscellaneous.Measure.GetHumanFriendlyValue (status.BytesDownloaded, 1),
+						Miscellaneous.Measure.GetHumanFriendlyValue (status.TotalBytesToDownload, 1)));
 				}
 
 				// With nothing in progress the tooltip keeps its previous text.

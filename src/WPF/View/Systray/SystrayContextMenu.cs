@@ -1,8 +1,6 @@
 using System;
 using System.Windows.Forms;
 using Telmeria.Sysatia.Sync.Miscellaneous;
-using Telmeria.Sysatia.Sync.Preferences;
-using Telmeria.Sysatia.Sync.Properties;
 using Telmeria.Sysatia.Sync.WPF.View.HowTo;
 using Telmeria.Sysatia.Sync.WPF.ViewModel;
 using System.Reflection;

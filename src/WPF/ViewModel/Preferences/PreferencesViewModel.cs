@@ -316,21 +316,21 @@ namespace Telmeria.Sysatia.Sync.WPF.ViewModel.Preferences
             // this is a bug on the SynchronizationFolder.
             catch (RootPathController.NestedSyncException e)
             {
-                if (SysatiaMessageBox.Show(String.Format(Translations.HUB_NESTED_ERROR_MSG, e.Message), Translations.CLOSE_AND_IGNORE, Translations.BACK) == SysatiaMessageBoxResult.First)
+                if (SysatiaMessageBox.Show(String.Format(Translations.HUB_NESTED_ERROR_MSG, e.Message), Translations.CLOSE_AND_IGNORE, Translations.BACK) == SysatiaMessageBox.ButtonRole.Validate)
                     _parentWindow.Close();
             }
             catch (ApplicationException e)
             {
                 Log.Main.Warn("Got exception while saving preferences: {0}", e);
 
-                if (SysatiaMessageBox.Show(String.Format(Translations.SAVING_ERROR, e.Message), Translations.CLOSE_AND_IGNORE, Translations.BACK) == SysatiaMessageBoxResult.First)
+                if (SysatiaMessageBox.Show(String.Format(Translations.SAVING_ERROR, e.Message), Translations.CLOSE_AND_IGNORE, Translations.BACK) == SysatiaMessageBox.ButtonRole.Validate)
                     _parentWindow.Close();
             }
             catch (Exception e)
             {
                 Log.Main.Error("Got unknown exception while saving preferences: {0}", e);
 
-                if (SysatiaMessageBox.Show(Translations.UNKNOWN_ERROR, Translations.CLOSE_AND_IGNORE, Translations.BACK) == SysatiaMessageBoxResult.First)
+                if (SysatiaMessageBox.Show(Translations.UNKNOWN_ERROR, Translations.CLOSE_AND_IGNORE, Translations.BACK) == SysatiaMessageBox.ButtonRole.Validate)
                     _parentWindow.Close();
             }
         }

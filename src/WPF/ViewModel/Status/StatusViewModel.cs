@@ -87,10 +87,8 @@ namespace Telmeria.Sysatia.Sync.WPF.ViewModel.Status
         {
             switch (state)
             {
-                case (State.Unlogged):
-                case (State.NoNetwork):
-                case (State.NoSpaceLeft):
-                case (State.ServerOff):
+                case (State.Disconnected):
+                case (State.SynchonizationStopped):
                     _refreshTimer.Stop();
 
                     UploadsVisible = false;
@@ -98,7 +96,7 @@ namespace Telmeria.Sysatia.Sync.WPF.ViewModel.Status
                     MiscVisible = false;
                     break;
 
-                case (State.Synchronizing):
+                case (State.Synchonizing):
                     _refreshTimer.Start();
                     Refresh();
                     return; // We don't want to clear all displays
