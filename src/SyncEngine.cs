@@ -44,6 +44,9 @@ namespace Telmeria.Sysatia.Sync
 		volatile bool _stopping;
 		volatile bool _forced;
 
+		readonly Dictionary<string, FileSystemWatcher> _watchers = new Dictionary<string, FileSystemWatcher>();
+		Timer _changeTimer;
+
 		internal SynchronizationStatus Status = new SynchronizationStatus();
 		internal readonly SpeedMeter UploadMeter = new SpeedMeter();
 		internal readonly SpeedMeter DownloadMeter = new SpeedMeter();
@@ -56,6 +59,7 @@ namespace Telmeria.Sysatia.Sync
 				_stopping = false;
 				_forced = true;
 				StateManager.ChangeState(StateManager.State.Starting);
+				_changeTimer = new Timer(_ => TriggerSynchronization());
 				_engine = new Thread(RunEngine) { IsBackground = true, Name = "Synchronization" };
 				_engine.Start();
 			}
@@ -72,6 +76,47 @@ namespace Telmeria.Sysatia.Sync
 			_wake.Set();
 			if (engine != null && engine != Thread.CurrentThread)
 				engine.Join();
+			Watch(new SynchronizedDir[0]);
+			if (_changeTimer != null)
+				_changeTimer.Dispose();
+		}
+
+		/// <summary>
+		/// Follows the changes in the hubs' folders: a changed item is marked dirty and a pass
+		/// runs shortly after.
+		/// </summary>
+		void Watch(IEnumerable<SynchronizedDir> dirs)
+		{
+			lock (_watchers) {
+				var wanted = dirs.ToDictionary(d => d.LocalPath);
+				foreach (var path in _watchers.Keys.Where(p => !wanted.ContainsKey(p)).ToList()) {
+					_watchers[path].Dispose();
+					_watchers.Remove(path);
+				}
+				foreach (var dir in wanted.Values.Where(d => !_watchers.ContainsKey(d.LocalPath))) {
+					var watcher = new FileSystemWatcher(dir.LocalPath) { IncludeSubdirectories = true };
+					FileSystemEventHandler changed = (s, e) => OnLocalChange(dir, e.FullPath);
+					watcher.Changed += changed;
+					watcher.Created += changed;
+					watcher.Deleted += changed;
+					watcher.Renamed += (s, e) => { OnLocalChange(dir, e.OldFullPath); OnLocalChange(dir, e.FullPath); };
+					watcher.EnableRaisingEvents = true;
+					_watchers.Add(dir.LocalPath, watcher);
+				}
+			}
+		}
+
+		void OnLocalChange(SynchronizedDir dir, string path)
+		{
+			var relativePath = RootPathController.RelativePath(dir.LocalPath, path);
+			if (string.IsNullOrEmpty(relativePath) || SystemFilters.IsMatch(relativePath) || dir.UserFilters.IsMatch(relativePath))
+				return;
+			DirtyObjects.MarkAsDirty(new FrozenFile(dir.Freeze(), relativePath, false));
+			try {
+				_changeTimer.Change(2000, Timeout.Infinite);
+			} catch (ObjectDisposedException) {
+				// The engine stopped meanwhile.
+			}
 		}
 
 		/// <summary>
@@ -135,9 +180,11 @@ namespace Telmeria.Sysatia.Sync
 			}
 			var ops = new List<Op>();
 			var backups = new List<BackupDir>();
+			var watched = new List<SynchronizedDir>();
 			foreach (var dir in PathController.SynchronizedDirs.Where(d => d.IsActive && d.LocalPath != null)) {
 				try {
 					ops.AddRange(PlanSynchronizedDir(session, dir));
+					watched.Add(dir);
 				} catch (Exception ex) when (!(ex is ThreadAbortException)) {
 					Log.Main.Error("Cannot index {0}: {1}", dir.LocalPath, ex);
 					OnStatus(new SynchonizationStatusEventArgs(SynchonizationStatusEventArgs.eStatus.IndexingWholeError, dir.File, ex.Message));
@@ -154,6 +201,7 @@ namespace Telmeria.Sysatia.Sync
 					OnStatus(new SynchonizationStatusEventArgs(SynchonizationStatusEventArgs.eStatus.IndexingWholeError, backup.File, ex.Message));
 				}
 			}
+			Watch(watched.Where(d => Directory.Exists(d.LocalPath)));
 			StateManager.IsIndexing = false;
 			OnStatus(new SynchonizationStatusEventArgs(SynchonizationStatusEventArgs.eStatus.IndexingWholeDone, null));
 			lock (Status) {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Telmeria.Sysatia.Interface.Constant;
 using Telmeria.Sysatia.Sync;
 using Telmeria.Sysatia.Sync.AI.Publication;
@@ -181,15 +182,18 @@ namespace Sysatia.Tests
 			var status = ipc.GetItemStatus(synced);
 			Assert.Equal(SyncStatus.Synchronized, status.Status);
 			Assert.True(status.CanBePublished);
+			Assert.Equal(BackupStatus.CanCreateBackup, ipc.GetItemStatus(a.Root).BackupStatus);
+			Model.Instance.StateManager.IsPaused = true;
 			Assert.Equal(SyncStatus.Unsynchronized, ipc.GetItemStatus(a.Write("new.txt", "n")).Status);
+			a.Write("done.txt", "changed");
+			Assert.True(SpinWait.SpinUntil(() => ipc.GetItemStatus(synced).Status == SyncStatus.Unsynchronized, 10000));
 			Assert.Equal(SyncStatus.NoStatus, ipc.GetItemStatus(Path.Combine(a.Folder, "skip", "x.txt")).Status);
 			Assert.Equal(BackupStatus.IsBackupContent, ipc.GetItemStatus(Path.Combine(backupFolder, "b.txt")).BackupStatus);
 			Assert.Equal(BackupStatus.IsBackupRoot, ipc.GetItemStatus(backupFolder).BackupStatus);
-			Assert.Equal(BackupStatus.CanCreateBackup, ipc.GetItemStatus(a.Root).BackupStatus);
-			Model.Instance.StateManager.IsPaused = true;
 			Assert.Equal(BackupStatus.CannotCreateBackup, ipc.GetItemStatus(a.Root).BackupStatus);
 		}
-			[Fact]
+
+		[Fact]
 		public void LoginReportsNewGoneAndMissingHubs()
 		{
 			var a = TestClient.Fresh().LogIn();
