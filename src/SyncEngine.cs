@@ -111,6 +111,11 @@ namespace Telmeria.Sysatia.Sync
 			var relativePath = RootPathController.RelativePath(dir.LocalPath, path);
 			if (string.IsNullOrEmpty(relativePath) || SystemFilters.IsMatch(relativePath) || dir.UserFilters.IsMatch(relativePath))
 				return;
+			// An item as it was last synchronized is not a change, e.g. the engine's own download.
+			var known = dir.GetFile(relativePath);
+			var file = new FileInfo(path);
+			if (known != null && (known.Folder ? Directory.Exists(path) : file.Exists && file.Length == known.Size && file.LastWriteTimeUtc.Ticks == known.LocalModified))
+				return;
 			DirtyObjects.MarkAsDirty(new FrozenFile(dir.Freeze(), relativePath, false));
 			try {
 				_changeTimer.Change(2000, Timeout.Infinite);
