@@ -234,5 +234,28 @@ namespace Sysatia.Tests
 			Assert.True(DateTime.UtcNow - started > TimeSpan.FromSeconds(1.5));
 			Assert.True(File.Exists(ServerFile(a, "default", "big.txt")));
 		}
+			[Fact]
+		public void AnotherComputerTakesABackupOver()
+		{
+			var a = TestClient.Fresh().LogIn();
+			var source = Directory.CreateDirectory(Path.Combine(a.Root, "music")).FullName;
+			File.WriteAllText(Path.Combine(source, "song.txt"), "la");
+			var backup = Model.Instance.PathController.CreateBackup(source, "Music", BackupFrequency.Hourly, 1, BackupDeletedFilesHandling.Keep);
+			TestClient.WaitForPass(() => Model.Instance.QueueSynchronization(backup.File));
+
+			var b = a.Other("b").Use().LogIn();
+			var theirs = Model.Instance.PathController.Backups.Single();
+			Assert.False(theirs.Owned);
+			var target = Directory.CreateDirectory(Path.Combine(a.Root, "music-b")).FullName;
+			File.WriteAllText(Path.Combine(target, "new.txt"), "b");
+			Model.Instance.PathController.AttachBackupToCurrentComputer(theirs, target, System.Threading.CancellationToken.None);
+			TestClient.WaitForPass(() => Model.Instance.QueueSynchronization(theirs.File));
+			Assert.True(theirs.Owned);
+			Assert.Equal("b", File.ReadAllText(ServerFile(a, theirs.Name, "new.txt")));
+
+			a.Use();
+			TestClient.WaitForPass(() => Model.Instance.Login());
+			Assert.False(Model.Instance.PathController.Backups.Single().Owned);
+		}
 	}
 }
