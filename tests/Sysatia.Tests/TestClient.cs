@@ -88,21 +88,25 @@ namespace Sysatia.Tests
 		}
 
 		/// <summary>
-		/// Runs the action and waits for the pass it starts to end.
+		/// Runs the action and waits for the end of a pass that starts after it.
 		/// </summary>
 		public static void WaitForPass(Action action)
 		{
 			var done = new ManualResetEventSlim();
-			EventHandler<StateChangedEventArgs> handler = (s, e) => {
-				if (e.NewState == StateManager.State.SynchonizationDone)
+			bool started = false;
+			EventHandler<SynchonizationStatusEventArgs> onStatus = (s, e) => started |= e.Status == SynchonizationStatusEventArgs.eStatus.IndexingWholeStarted;
+			EventHandler<StateChangedEventArgs> onState = (s, e) => {
+				if (started && e.NewState == StateManager.State.SynchonizationDone)
 					done.Set();
 			};
-			Model.Instance.StateManager.StateChangedEvent += handler;
+			Model.Instance.StateManager.StateChangedEvent += onState;
 			try {
+				Model.Instance.SynchronizationStatusEvent += onStatus;
 				action();
 				Assert.True(done.Wait(TimeSpan.FromSeconds(30)), "no pass ended");
 			} finally {
-				Model.Instance.StateManager.StateChangedEvent -= handler;
+				Model.Instance.StateManager.StateChangedEvent -= onState;
+				Model.Instance.SynchronizationStatusEvent -= onStatus;
 			}
 		}
 

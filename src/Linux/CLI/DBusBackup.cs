@@ -242,7 +242,7 @@ namespace Telmeria.Sysatia.Sync.Linux.CLI
 					throw new ArgumentException($"The path {localPath} must be empty.", "localPath");
 			}
 
-			Model.Instance.DownloadBackup(Handle, localPath.NormalizedPath());
+			Model.Instance.DownloadBackup(Handle, RootPathController.NormalizedPath(localPath));
 		}
 
 		public void Delete()

@@ -79,8 +79,9 @@ namespace Telmeria.Sysatia.Sync.Linux.CLI
 					// without waiting for it.
 					if (Model.Instance.IsConnected && !Model.Instance.IsLogged)
 						System.Threading.ThreadPool.QueueUserWorkItem(_ => Model.Instance.Login());
-					while (bus.Iterate()) {
+					while (bus.IsConnected) {
 						// Wait for requests
+						bus.Iterate();
 					}
 				}
 				// Release errors are swallowed so a dead connection does not stop the outer loop
