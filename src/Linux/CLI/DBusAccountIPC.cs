@@ -376,15 +376,14 @@ namespace Telmeria.Sysatia.Sync.Linux.CLI
 		{
 			CheckLogged();
 			DBusBackup.CheckBackupPath(path);
-			if (versionsKept < 0)
-				throw new ArgumentException("The number of versions kept cannot be negative.", "versionsKept");
 			path = RootPathController.NormalizedPath(path);
 			if (string.IsNullOrEmpty(name))
 				name = System.IO.Path.GetFileName(path.TrimEnd(System.IO.Path.DirectorySeparatorChar));
 			var backupFrequency = string.IsNullOrEmpty(frequency) ? BackupFrequency.Monthly
 				: (BackupFrequency)Enum.Parse(typeof(BackupFrequency), frequency, true);
-			Model.Instance.PathController.CreateBackup(path, name, backupFrequency, versionsKept,
+			var backup = Model.Instance.PathController.CreateBackup(path, name, backupFrequency, versionsKept,
 				keepDeletedFiles ? BackupDeletedFilesHandling.Keep : BackupDeletedFilesHandling.Delete);
+			Model.Instance.QueueSynchronization(backup.File);
 		}
 
 		#endregion
