@@ -354,10 +354,8 @@ namespace Telmeria.Sysatia.Sync
 
 		public void Save()
 		{
-			Dictionary<string, string> copy;
 			lock (_properties)
-				copy = new Dictionary<string, string>(_properties);
-			Model.Instance.Session.SetContainerProperties(Name, copy);
+				Model.Instance.Session.SetContainerProperties(Name, _properties);
 		}
 
 		public Task<BackupStatistics> GetStatistics(CancellationToken token)

@@ -410,10 +410,15 @@ namespace Telmeria.Sysatia.Sync
 			});
 		}
 
+		/// <summary>
+		/// Deletes a backup and what it stores, once no pass works on it.
+		/// </summary>
 		public void DeleteBackup(BackupDir backup)
 		{
-			Session.DeleteContainer(backup.Name);
-			PathController.Remove(backup);
+			lock (_passLock) {
+				Session.DeleteContainer(backup.Name);
+				PathController.Remove(backup);
+			}
 			UpdateQuota();
 		}
 	}

@@ -47,7 +47,10 @@ namespace Telmeria.Sysatia.Sync
 		readonly Dictionary<string, FileSystemWatcher> _watchers = new Dictionary<string, FileSystemWatcher>();
 		Timer _changeTimer;
 
+		internal readonly object StatusLock = new object();
 		internal SynchronizationStatus Status = new SynchronizationStatus();
+		/// <summary>Held by a pass, and by what must not run during one.</summary>
+		readonly object _passLock = new object();
 		internal readonly SpeedMeter UploadMeter = new SpeedMeter();
 		internal readonly SpeedMeter DownloadMeter = new SpeedMeter();
 
@@ -157,7 +160,8 @@ namespace Telmeria.Sysatia.Sync
 					StateManager.ChangeState(StateManager.State.Paused);
 				else if (forced || InPlanning(DateTime.Now)) {
 					try {
-						RunPass();
+						lock (_passLock)
+							RunPass();
 					} catch (Exception ex) {
 						Log.Main.Error("Synchronization pass failed: {0}", ex);
 						OnStatus(new SynchonizationStatusEventArgs(SynchonizationStatusEventArgs.eStatus.IndexingWholeError,
@@ -174,8 +178,6 @@ namespace Telmeria.Sysatia.Sync
 			var session = Session;
 			if (StateManager.CurrentState != StateManager.State.Starting)
 				StateManager.ChangeState(StateManager.State.Started);
-			lock (Status)
-				Status = new SynchronizationStatus();
 			StateManager.IsIndexing = true;
 			OnStatus(new SynchonizationStatusEventArgs(SynchonizationStatusEventArgs.eStatus.IndexingWholeStarted, null));
 			HashSet<string> queued;
@@ -209,20 +211,24 @@ namespace Telmeria.Sysatia.Sync
 			Watch(watched.Where(d => Directory.Exists(d.LocalPath)));
 			StateManager.IsIndexing = false;
 			OnStatus(new SynchonizationStatusEventArgs(SynchonizationStatusEventArgs.eStatus.IndexingWholeDone, null));
-			lock (Status) {
-				foreach (var op in ops) {
-					if (op.Kind == OpKind.Upload) {
-						Status.TotalUploads++;
-						Status.TotalBytesToUpload += op.Local.Size;
-					} else if (op.Kind == OpKind.Download) {
-						Status.TotalDownloads++;
-						Status.TotalBytesToDownload += op.Remote.Size;
-					} else if (op.Kind != OpKind.Record && op.Kind != OpKind.Forget)
-						Status.TotalMiscOperations++;
+			bool work = ops.Any(o => o.Kind != OpKind.Record && o.Kind != OpKind.Forget);
+			// The counters tell of the last pass that had something to do.
+			if (work) {
+				lock (StatusLock) {
+					Status = new SynchronizationStatus();
+					foreach (var op in ops) {
+						if (op.Kind == OpKind.Upload) {
+							Status.TotalUploads++;
+							Status.TotalBytesToUpload += op.Local.Size;
+						} else if (op.Kind == OpKind.Download) {
+							Status.TotalDownloads++;
+							Status.TotalBytesToDownload += op.Remote.Size;
+						} else if (op.Kind != OpKind.Record && op.Kind != OpKind.Forget)
+							Status.TotalMiscOperations++;
+					}
 				}
-			}
-			if (ops.Any(o => o.Kind != OpKind.Record && o.Kind != OpKind.Forget))
 				StateManager.ChangeState(StateManager.State.Synchonizing);
+			}
 			foreach (var op in ops) {
 				if (_stopping)
 					break;
@@ -363,7 +369,7 @@ namespace Telmeria.Sysatia.Sync
 			using (var input = new ThrottledStream(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite),
 					Limit(GlobalOptions.Instance.UploadSpeedLimit), n => {
 						UploadMeter.Add(n);
-						lock (Status)
+						lock (StatusLock)
 							Status.BytesUploaded += n;
 					}))
 				return session.Upload(container.Name, relativePath, input, versions);
@@ -386,7 +392,7 @@ namespace Telmeria.Sysatia.Sync
 			using (var input = new ThrottledStream(session.OpenRead(container, relativePath, version),
 					Limit(GlobalOptions.Instance.DownloadSpeedLimit), n => {
 						DownloadMeter.Add(n);
-						lock (Status)
+						lock (StatusLock)
 							Status.BytesDownloaded += n;
 					}))
 			using (var output = File.Create(temporary))
@@ -437,13 +443,13 @@ namespace Telmeria.Sysatia.Sync
 					var uploaded = Upload(session, container, op.RelativePath);
 					container.SetFile(new FrozenFile(container.Freeze(), op.RelativePath, false) {
 						Size = op.Local.Size, LocalModified = op.Local.Modified, RemoteVersion = uploaded.Version });
-					lock (Status)
+					lock (StatusLock)
 						Status.CompletedUploads++;
 					break;
 				case OpKind.Download:
 					Download(session, container.Name, op.RelativePath, null, path, op.Remote.Size);
 					Record(container, op.RelativePath, false, op.Remote);
-					lock (Status)
+					lock (StatusLock)
 						Status.CompletedDownloads++;
 					break;
 				case OpKind.CreateLocalFolder:
@@ -475,7 +481,7 @@ namespace Telmeria.Sysatia.Sync
 				}
 				if (op.Kind != OpKind.Record && op.Kind != OpKind.Forget) {
 					if (op.Kind != OpKind.Upload && op.Kind != OpKind.Download)
-						lock (Status)
+						lock (StatusLock)
 							Status.CompletedMiscOperations++;
 					if (container is SynchronizedDir) {
 						PlatformManager.Instance.ItemChanged(path);

@@ -56,7 +56,7 @@ namespace Telmeria.Sysatia.Sync.AI
 
 		public SynchronizationStatus GetSynchronizationStatus()
 		{
-			lock (_model.Status)
+			lock (_model.StatusLock)
 				return _model.Status.Copy();
 		}
 

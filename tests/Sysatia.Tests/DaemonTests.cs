@@ -314,12 +314,14 @@ namespace Sysatia.Tests
 		public void BackupNowUploadsTheFolder()
 		{
 			using (var d = new Daemon().LogIn()) {
-				string folder;
-				var path = d.CreateBackup(out folder);
-				Assert.Equal(-1L, d.Read(path, BACKUP, "LastBackup"));
+				string folder = null, path = null;
+				TestClient.WaitForPass(() => path = d.CreateBackup(out folder));
+				var last = (long)d.Read(path, BACKUP, "LastBackup");
+				Assert.True(last > 0);
+				File.WriteAllText(Path.Combine(folder, "more.txt"), "12345");
 				TestClient.WaitForPass(() => d.Get<IDBusBackup>(path).BackupNow());
-				Assert.True((long)d.Read(path, BACKUP, "LastBackup") > 0);
-				Assert.Equal((long)"document".Length, d.Read(path, BACKUP, "Size"));
+				Assert.True((long)d.Read(path, BACKUP, "LastBackup") >= last);
+				Assert.Equal((long)"document12345".Length, d.Read(path, BACKUP, "Size"));
 			}
 		}
 

@@ -99,7 +99,7 @@ namespace Sysatia.Tests
 		}
 
 		[Fact]
-		public void BackupKeepsOldVersionsAndDownloadsIntoAnEmptyFolder()
+		public async System.Threading.Tasks.Task BackupKeepsOldVersionsAndDownloadsIntoAnEmptyFolder()
 		{
 			var a = TestClient.Fresh().LogIn();
 			var source = Path.Combine(a.Root, "photos");
@@ -118,9 +118,9 @@ namespace Sysatia.Tests
 			TestClient.WaitForPass(() => Model.Instance.QueueSynchronization(backup.File));
 
 			var target = Path.Combine(a.Root, "restore");
-			Model.Instance.DownloadBackup(backup, target).Wait();
+			await Model.Instance.DownloadBackup(backup, target);
 			Assert.Equal("v4", File.ReadAllText(Path.Combine(target, "2024", "cat.txt")));
-			Assert.True(backup.GetStatistics(System.Threading.CancellationToken.None).Result.BytesUsed >= 6);
+			Assert.True((await backup.GetStatistics(CancellationToken.None)).BytesUsed >= 6);
 
 			Model.Instance.DeleteBackup(backup);
 			Assert.Empty(Model.Instance.PathController.Backups);
@@ -206,6 +206,8 @@ namespace Sysatia.Tests
 			work.LocalPath = Directory.CreateDirectory(Path.Combine(a.Root, "work")).FullName;
 			work.IsActive = true;
 			work.Save();
+			a.Write("kept.txt", "k");
+			TestClient.Synchronize();
 			Directory.Delete(a.Folder, true);
 			TestClient.WaitForPass(() => Model.Instance.Login());
 			Assert.Equal("default", init.SyncPathMissingSynchronizedDirs.Single().Name);
