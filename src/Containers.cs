@@ -198,7 +198,6 @@ namespace Telmeria.Sysatia.Sync
 	public class BackupStatistics
 	{
 		public long BytesUsed { get; internal set; }
-		public int FileCount { get; internal set; }
 	}
 
 	/// <summary>
@@ -365,7 +364,7 @@ namespace Telmeria.Sysatia.Sync
 				var files = session.ListFiles(Name).Where(f => !f.Folder).ToList();
 				token.ThrowIfCancellationRequested();
 				long versions = files.Sum(f => session.ListVersions(Name, f.RelativePath).Sum(v => v.Item3));
-				return new BackupStatistics { BytesUsed = files.Sum(f => f.Size) + versions, FileCount = files.Count };
+				return new BackupStatistics { BytesUsed = files.Sum(f => f.Size) + versions };
 			}, token);
 		}
 

@@ -20,7 +20,6 @@ namespace Telmeria.WS
 		public bool Folder { get; set; }
 		public long Size { get; set; }
 		public string Version { get; set; }
-		public DateTime Modified { get; set; }
 	}
 
 	public class RemotePublication
@@ -128,7 +127,6 @@ namespace Telmeria.WS
 				RelativePath = info.FullName.Substring(root.Length + 1).Replace('\\', '/'),
 				Folder = file == null,
 				Size = file == null ? 0 : file.Length,
-				Modified = info.LastWriteTimeUtc,
 				Version = file == null ? "" : info.LastWriteTimeUtc.Ticks + "-" + file.Length,
 			};
 		}

@@ -64,11 +64,6 @@ namespace Telmeria.Sysatia.Sync.Database
 		{
 			get { return Container.Name + "/" + RelativePath; }
 		}
-
-		public override string ToString()
-		{
-			return FullPath;
-		}
 	}
 
 	/// <summary>

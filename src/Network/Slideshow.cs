@@ -29,12 +29,10 @@ namespace Telmeria.Sysatia.Sync.Network
 	/// </summary>
 	public class PrefetchedImage
 	{
-		public Uri Source { get; private set; }
 		public byte[] Data { get; private set; }
 
 		public PrefetchedImage(Uri image)
 		{
-			Source = image;
 			using (var client = new WebClient())
 				Data = client.DownloadData(image);
 		}

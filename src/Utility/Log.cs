@@ -36,12 +36,6 @@ namespace Telmeria.Utility
 				_writers.Add(Tuple.Create(level, writer));
 		}
 
-		public void RemoveLogger(LogWriter writer)
-		{
-			lock (_writers)
-				_writers.RemoveAll(w => w.Item2 == writer);
-		}
-
 		void Write(LogLevel level, string format, object[] args)
 		{
 			if (!PrintExceptionTrace && args != null)
