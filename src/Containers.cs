@@ -170,7 +170,8 @@ namespace Telmeria.Sysatia.Sync
 		public Filters UserFilters { get; private set; }
 
 		/// <summary>
-		/// Another folder is a new start: what was synchronized with the old one is forgotten.
+		/// Another folder is a new start: what was synchronized with the old one is forgotten. A
+		/// folder inside another hub's, or holding it, is refused before anything changes.
 		/// </summary>
 		public override string LocalPath
 		{
@@ -180,6 +181,8 @@ namespace Telmeria.Sysatia.Sync
 				var path = string.IsNullOrEmpty(value) ? null : RootPathController.NormalizedPath(value);
 				if (path == _localPath)
 					return;
+				if (path != null)
+					Model.Instance.PathController.CheckNotNested(this, path);
 				_localPath = path;
 				ClearState();
 			}

@@ -56,13 +56,17 @@ namespace Telmeria.Sysatia.Sync
 				{ "NetworkSimultaneousConnections", "4" }, { "ProxyEnabled", "False" }, { "ProxyHost", "" },
 				{ "ProxyPort", "0" }, { "ProxyUsername", "" }, { "ProxyPassword", "" }, { "DisplayBalloons", "True" },
 				{ "DisplayOverlay", "True" }, { "Planning", new string('1', 24) }, { "PreventGoingToSleep", "True" },
+				{ "OrganizationUuid", "" }, { "ServerRoot", Path.Combine(Library.Interface.Constant.Miscellaneous.CONF_DIRECTORY, "server") },
 			};
 		}
 
+		/// <summary>
+		/// Not user preferences: LoadDefaultValues leaves them as they are.
+		/// </summary>
+		static readonly string[] NotPreferences = { "OrganizationUuid", "ServerRoot" };
+
 		GlobalOptions()
 		{
-			_values["OrganizationUuid"] = "";
-			_values["ServerRoot"] = Path.Combine(Library.Interface.Constant.Miscellaneous.CONF_DIRECTORY, "server");
 			foreach (var d in Defaults())
 				_values[d.Key] = d.Value;
 			if (File.Exists(FilePath)) {
@@ -214,7 +218,7 @@ namespace Telmeria.Sysatia.Sync
 		/// </summary>
 		public void LoadDefaultValues()
 		{
-			foreach (var d in Defaults())
+			foreach (var d in Defaults().Where(d => !NotPreferences.Contains(d.Key)))
 				Set(d.Value, d.Key);
 		}
 	}

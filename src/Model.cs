@@ -267,13 +267,22 @@ namespace Telmeria.Sysatia.Sync
 					LogOut();
 				StateManager.ChangeState(StateManager.State.NotLoaded);
 				WebService ws = new WebService(GlobalOptions.Instance.ServerRoot);
+				InitializationDoneEventArgs initialization;
+				Tuple<string, bool, string> greeting;
 				try {
 					InstallProxy();
 					if (ids.IsEmpty())
 						throw new WebServiceException(WebserviceStatus.InvalidCredentials, "No identifiers to log in with.");
 					Session = ws.Login(ids.Login, ids.PlainPassword);
+					// A failure while the account loads is a failed login too.
+					initialization = PathController.Load(Session);
+					UpdateQuota();
+					greeting = ws.GetGreeting();
 				} catch (Exception ex) {
 					Log.Main.Warn("Login failed for {0}: {1}", ids.Login, ex);
+					Session = null;
+					CurrentQuota = null;
+					PathController.Clear();
 					StateManager.ChangeState(StateManager.State.Disconnected);
 					LoginEvent?.Invoke(this, new LoginEventArgs(LoginEventArgs.eLoginState.Failed, ex.Message));
 					if (ex is WebServiceException && Option.IsConnected)
@@ -284,12 +293,9 @@ namespace Telmeria.Sysatia.Sync
 				Option.IsConnected = true;
 				CurrentAccount = new Account(Session);
 				ApiProxy = new ApiProxy(this);
-				var initialization = PathController.Load(Session);
 				Log.Main.Info("Logged in as {0}", ids.Login);
 				LoginEvent?.Invoke(this, new LoginEventArgs(LoginEventArgs.eLoginState.Logged, null));
 				InitializationDoneEvent?.Invoke(this, initialization);
-				UpdateQuota();
-				var greeting = ws.GetGreeting();
 				if (greeting != null)
 					GreetingEvent?.Invoke(this, new GreetingEventArgs { Message = greeting.Item1, IsCritical = greeting.Item2, UpdateLink = greeting.Item3 });
 				StateManager.ChangeState(StateManager.State.Connected);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Threading;
 using Telmeria.Sysatia.Interface;
 using Telmeria.Sysatia.Interface.Constant;
@@ -15,14 +16,18 @@ namespace Telmeria.Sysatia.Sync
 	/// </summary>
 	public class RootPathController
 	{
+		[Serializable]
 		public class NestedSyncException : ApplicationException
 		{
 			public NestedSyncException(string message) : base(message) { }
+			protected NestedSyncException(SerializationInfo info, StreamingContext context) : base(info, context) { }
 		}
 
+		[Serializable]
 		public class SynchronizationDirNotFoundException : ApplicationException
 		{
 			public SynchronizationDirNotFoundException(string message) : base(message) { }
+			protected SynchronizationDirNotFoundException(SerializationInfo info, StreamingContext context) : base(info, context) { }
 		}
 
 		List<LocalContainer> _containers = new List<LocalContainer>();
@@ -141,9 +146,12 @@ namespace Telmeria.Sysatia.Sync
 			}
 		}
 
-		internal void CheckNotNested(LocalContainer container, string localPath)
+		/// <summary>
+		/// Two hubs cannot be inside one another; a backup may be anywhere.
+		/// </summary>
+		internal void CheckNotNested(SynchronizedDir container, string localPath)
 		{
-			foreach (var other in LocalContainers.Where(c => c != container)) {
+			foreach (var other in LocalContainers.OfType<SynchronizedDir>().Where(c => c != container)) {
 				if (RelativePath(other.LocalPath, localPath) != null || RelativePath(localPath, other.LocalPath) != null)
 					throw new NestedSyncException(string.Format("{0} and {1} cannot be inside one another.", localPath, other.LocalPath));
 			}
@@ -226,7 +234,8 @@ namespace Telmeria.Sysatia.Sync
 			if (Backups.Any(b => b.DisplayName == displayName))
 				throw new ArgumentException("A backup named " + displayName + " exists already.", "displayName");
 			localPath = NormalizedPath(localPath);
-			CheckNotNested(null, localPath);
+			if (Backups.Any(b => b.Owned && b.LocalPath == localPath))
+				throw new ArgumentException(localPath + " is backed up already.", "localPath");
 			var properties = new Dictionary<string, string> {
 				{ "DisplayName", displayName }, { "Owner", ComputerId }, { "LocalPath", localPath },
 				{ "Frequency", frequency.ToString() }, { "DeletedFileHandling", deletedFiles.ToString() },
@@ -255,7 +264,6 @@ namespace Telmeria.Sysatia.Sync
 		public void AttachBackupToCurrentComputer(BackupDir backup, string localPath, CancellationToken token)
 		{
 			token.ThrowIfCancellationRequested();
-			CheckNotNested(backup, localPath);
 			backup.Own(localPath);
 		}
 	}

@@ -45,11 +45,16 @@ namespace Sysatia.Tests
 			var restored = Directory.GetFiles(folder).Single(f => f != kept);
 			Assert.Equal("old", File.ReadAllText(restored));
 
-			var other = Directory.CreateDirectory(Path.Combine(a.Root, "other")).FullName;
-			ipc.CreateBackup(other);
-			var created = Model.Instance.PathController.Backups.Single(b => b.DisplayName == "other");
+			// A folder of the hub is backed up while the hub goes on synchronizing it.
+			var docs = Path.GetDirectoryName(a.Write("docs/d.txt", "d"));
+			ipc.GetItemStatus(docs, out status, out backupStatus, out published, out canBePublished);
+			Assert.Equal((int)BackupStatus.CanCreateBackup, backupStatus);
+			TestClient.WaitForPass(() => ipc.CreateBackup(docs));
+			var created = Model.Instance.PathController.Backups.Single(b => b.DisplayName == "docs");
 			Assert.Equal(BackupFrequency.Monthly, created.Frequency);
 			Assert.Equal(0, created.VersionsKept);
+			Assert.Equal("d", File.ReadAllText(SyncTests.ServerFile(a, created.Name, "d.txt")));
+			Assert.Equal("d", File.ReadAllText(SyncTests.ServerFile(a, "default", "docs/d.txt")));
 		}
 	}
 }

@@ -15,7 +15,7 @@ namespace Sysatia.Tests
 {
 	public class SyncTests
 	{
-		static string ServerFile(TestClient client, string container, string relativePath)
+		internal static string ServerFile(TestClient client, string container, string relativePath)
 		{
 			var accounts = Directory.GetDirectories(Path.Combine(client.Server, "accounts")).Single();
 			return Path.Combine(accounts, "containers", container, "files", relativePath);
@@ -140,7 +140,6 @@ namespace Sysatia.Tests
 			TestClient.WaitForPass(() => Model.Instance.QueueSynchronization(backup.File));
 			Assert.False(File.Exists(ServerFile(a, backup.Name, "old.txt")));
 			Assert.Throws<ArgumentException>(() => Model.Instance.PathController.CreateBackup(source, "Work", BackupFrequency.Daily, 0, BackupDeletedFilesHandling.Delete));
-			Assert.Throws<RootPathController.NestedSyncException>(() => Model.Instance.PathController.CreateBackup(Path.Combine(a.Folder), "Hub", BackupFrequency.Daily, 0, BackupDeletedFilesHandling.Delete));
 		}
 
 		[Fact]

@@ -156,15 +156,21 @@ namespace Telmeria.Sysatia.Sync.Linux.CLI
 		internal static void SetSynchronizedDir(string path)
 		{
 			var hub = DefaultHub;
-			if (string.IsNullOrEmpty(path) || path == "none") {
-				hub.IsActive = false;
-			} else {
-				if (!System.IO.Path.IsPathRooted(path))
-					throw new ArgumentException("Path must be absolute", "path");
-				hub.LocalPath = RootPathController.NormalizedPath(path);
-				hub.IsActive = true;
+			try {
+				if (string.IsNullOrEmpty(path) || path == "none") {
+					hub.IsActive = false;
+				} else {
+					if (!System.IO.Path.IsPathRooted(path))
+						throw new ArgumentException("Path must be absolute", "path");
+					hub.LocalPath = RootPathController.NormalizedPath(path);
+					hub.IsActive = true;
+				}
+				hub.Save();
+			} catch (RootPathController.NestedSyncException ex) {
+				// dbus-sharp names an error after its exception's type, and the bus refuses the name
+				// of a nested type.
+				throw new ArgumentException(ex.Message, "path");
 			}
-			hub.Save();
 		}
 
 		/// <summary>

@@ -154,7 +154,13 @@ namespace Telmeria.Sysatia.Sync.Linux.CLI
 			try {
 				if (!model.Login(new Identifiers(email, password)))
 					throw new InvalidOperationException(failure ?? "Login failed.");
-				DBusAccountIPC.SetSynchronizedDir(synchronizedDir);
+				try {
+					DBusAccountIPC.SetSynchronizedDir(synchronizedDir);
+				} catch {
+					// A refused folder is a failed login: nothing synchronizes another folder.
+					model.Disconnect();
+					throw;
+				}
 			} finally {
 				model.LoginEvent -= onLogin;
 				// Starts the synchronization when logged in, and ends the new login in any case.

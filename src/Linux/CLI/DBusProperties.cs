@@ -100,8 +100,16 @@ namespace Telmeria.Sysatia.Sync.Linux.CLI
         public void Set(string iface, string propname, object value)
         {
             Tuple<PropertyInfo, object> t = GetPropertyInfo(iface, propname);
-            // No setter, or a value of the wrong type, makes SetValue throw back to the caller.
-            t.Item1.SetValue(t.Item2, value, null);
+            // No setter, or a value of the wrong type, makes SetValue throw back to the caller;
+            // so does the setter itself, with its own exception.
+            try
+            {
+                t.Item1.SetValue(t.Item2, value, null);
+            }
+            catch (TargetInvocationException e)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+            }
         }
 
         public IDictionary<string, object> GetAll(string iface)
