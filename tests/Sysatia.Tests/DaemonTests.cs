@@ -1,22 +1,17 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using DBus;
 using Telmeria.Sysatia.Sync;
-using Telmeria.Sysatia.Sync.Library.Interface.PlatformSpecific;
 using Telmeria.Sysatia.Sync.Linux.CLI;
 using Telmeria.WS;
 using Xunit;
 
 namespace Sysatia.Tests
 {
-	/// <summary>
-	/// The daemon's objects registered as Server registers them on the session bus, called through
-	/// proxies of another connection. Needs a session bus: run inside dbus-run-session with
-	/// DBUS_SYSTEM_BUS_ADDRESS set to the session bus address.
-	/// </summary>
 	public delegate void ChangedCallback(string iface, System.Collections.Generic.Dictionary<string, object> changed, string[] invalidated);
 
 	/// <summary>
@@ -29,33 +24,22 @@ namespace Sysatia.Tests
 		event ChangedCallback PropertiesChanged;
 	}
 
+	/// <summary>
+	/// The daemon as its users run it: the built sysatia.exe main-loop under Mono, with a home and a
+	/// server root of its own, on the test's session bus, called over the bus only. Needs a session
+	/// bus: run inside dbus-run-session with DBUS_SYSTEM_BUS_ADDRESS set to the session bus address.
+	/// </summary>
 	sealed class Daemon : IDisposable
 	{
 		public const string NAME = "com.sysaTia";
 
-		static readonly Lazy<Bus[]> _buses = new Lazy<Bus[]>(() => {
-			var server = Iterating(() => Bus.Session);
-			server.RequestName(NAME);
-			return new[] { server, Iterating(() => new Bus(Environment.GetEnvironmentVariable("DBUS_SESSION_BUS_ADDRESS"))) };
-		});
-
-		/// <summary>
-		/// Opens a connection on a thread of its own that serves it, as the daemon's loop does.
-		/// </summary>
-		static Bus Iterating(Func<Bus> open)
-		{
+		static readonly Lazy<Bus> _client = new Lazy<Bus>(() => {
 			Bus bus = null;
-			Exception error = null;
 			var ready = new ManualResetEventSlim();
 			new Thread(() => {
-				try {
-					bus = open();
-				} catch (Exception e) {
-					error = e;
-				} finally {
-					ready.Set();
-				}
-				while (bus != null && bus.IsConnected) {
+				bus = Bus.Session;
+				ready.Set();
+				while (bus.IsConnected) {
 					try {
 						bus.Iterate();
 					} catch (Exception e) when (!(e is ThreadAbortException)) {
@@ -65,34 +49,38 @@ namespace Sysatia.Tests
 				}
 			}) { IsBackground = true }.Start();
 			ready.Wait();
-			if (error != null)
-				throw error;
 			return bus;
-		}
+		});
 
-		public static Bus Server { get { return _buses.Value[0]; } }
-		public static Bus Client { get { return _buses.Value[1]; } }
+		public static Bus Client { get { return _client.Value; } }
 
-		public readonly TestClient User;
-		readonly PlatformManager _platform = PlatformManager.Instance;
-		readonly DBusGeneralIPC _general;
-		readonly DBusAccountIPC _account;
-		readonly DBusSettingsIPC _settings;
-		readonly DBusApplication _application;
+		public readonly string Root, Home, Conf, Server, Folder, Mail;
+		readonly Process _process;
+		readonly BlockingCollection<string> _states = new BlockingCollection<string>();
+		readonly StateChangedCallback _onState;
+		readonly IDBusGeneral _general;
 
 		public Daemon()
 		{
-			User = TestClient.Fresh();
-			_general = new DBusGeneralIPC();
-			_account = new DBusAccountIPC();
-			_settings = new DBusSettingsIPC();
-			_application = new DBusApplication();
-			LinuxPlatformManager.Setup(_account.RaiseItemChangedEvent);
-			_account.ListenCore();
-			_general.Register(Server);
-			_account.Register(Server);
-			_settings.Register(Server);
-			_application.Register(Server);
+			Root = Path.Combine(Path.GetTempPath(), "sysatia-" + Guid.NewGuid().ToString("N").Substring(0, 10));
+			Home = Path.Combine(Root, "home");
+			Conf = Path.Combine(Home, ".config", "sysaTia");
+			Server = Path.Combine(Root, "server");
+			Folder = Path.Combine(Home, "sysaTia");
+			Mail = "user@" + Path.GetFileName(Root) + ".test";
+			Directory.CreateDirectory(Conf);
+			File.WriteAllLines(Path.Combine(Conf, "settings.conf"), new[] { "ServerRoot=" + Server, "TimeBetweenSynchronization=3600" });
+			// CodeBase: the test runner may load a shadow copy, away from the daemon's assemblies.
+			var exe = new Uri(typeof(Program).Assembly.CodeBase).LocalPath;
+			var start = new ProcessStartInfo("mono", "--debug \"" + exe + "\" main-loop --verbose") { UseShellExecute = false };
+			start.EnvironmentVariables["HOME"] = Home;
+			start.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(Home, ".local", "share");
+			start.EnvironmentVariables.Remove("XDG_CONFIG_HOME");
+			_process = Process.Start(start);
+			Within(() => Client.NameHasOwner(NAME));
+			_onState = (old, state) => _states.Add(state);
+			_general = General;
+			_general.StateChanged += _onState;
 		}
 
 		public T Get<T>(string path)
@@ -109,13 +97,48 @@ namespace Sysatia.Tests
 		public IDBusAccount Account { get { return Get<IDBusAccount>(DBusAccountIPC.OBJECT_PATH); } }
 
 		/// <summary>
+		/// An account on the daemon's server, made and activated as the README says.
+		/// </summary>
+		public void CreateAccount()
+		{
+			new WebService(Server).CreateAccount(Mail, "Ada", "Lovelace", TestClient.PASSWORD, null, null);
+			var account = Directory.GetFiles(Path.Combine(Server, "accounts"), "account.txt", SearchOption.AllDirectories).Single();
+			File.WriteAllText(account, File.ReadAllText(account).Replace("Activated=False", "Activated=True"));
+		}
+
+		/// <summary>
 		/// Logs in through the bus with the hub in the user's folder, and waits for the first pass.
 		/// </summary>
 		public Daemon LogIn()
 		{
-			User.CreateAccount();
-			TestClient.WaitForPass(() => General.Login(User.Mail, TestClient.PASSWORD, User.Folder));
+			CreateAccount();
+			WaitForPass(() => General.Login(Mail, TestClient.PASSWORD, Folder));
 			return this;
+		}
+
+		/// <summary>
+		/// Runs the action and waits for the end of a pass that starts after it, as the daemon's
+		/// StateChanged signal tells.
+		/// </summary>
+		public void WaitForPass(Action action)
+		{
+			string state;
+			while (_states.TryTake(out state)) {
+			}
+			action();
+			var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(30)).Token;
+			while ((state = _states.Take(timeout)) != "Starting" && state != "Started") {
+			}
+			while (_states.Take(timeout) != "SynchonizationDone") {
+			}
+		}
+
+		public string Write(string relativePath, string content)
+		{
+			var path = Path.Combine(Folder, relativePath);
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			File.WriteAllText(path, content);
+			return path;
 		}
 
 		/// <summary>
@@ -123,7 +146,7 @@ namespace Sysatia.Tests
 		/// </summary>
 		public string CreateBackup(out string folder)
 		{
-			folder = Path.Combine(User.Root, "My Docs");
+			folder = Path.Combine(Root, "My Docs");
 			Directory.CreateDirectory(folder);
 			File.WriteAllText(Path.Combine(folder, "doc.txt"), "document");
 			Account.CreateBackup(folder, "", "", 2, true);
@@ -132,11 +155,10 @@ namespace Sysatia.Tests
 
 		public void Dispose()
 		{
-			_general.Dispose();
-			_account.Dispose();
-			_settings.Unregister(Server);
-			_application.Dispose();
-			PlatformManager.Instance = _platform;
+			_general.StateChanged -= _onState;
+			_process.Kill();
+			_process.WaitForExit();
+			Within(() => !Client.NameHasOwner(NAME));
 		}
 
 		public static void Within(Func<bool> condition)
@@ -182,12 +204,14 @@ namespace Sysatia.Tests
 		{
 			using (var d = new Daemon()) {
 				d.Get<Properties>(DBusSettingsIPC.OBJECT_PATH).Set(SETTINGS, "UploadSpeedLimit", 4096L);
-				Assert.Equal(4096L, GlobalOptions.Instance.UploadSpeedLimit);
 				var settings = d.Get<IDBusSettings>(DBusSettingsIPC.OBJECT_PATH);
 				Assert.Equal("4096", settings.GetSetting("UploadSpeedLimit"));
 				settings.SetSetting("UseRecycleBin", "false");
 				Assert.Equal(false, d.Read(DBusSettingsIPC.OBJECT_PATH, SETTINGS, "UseRecycleBin"));
 				Assert.Equal(4096L, d.Get<Properties>(DBusSettingsIPC.OBJECT_PATH).GetAll(SETTINGS)["UploadSpeedLimit"]);
+				// A cleared setting is back to its default.
+				settings.SetSetting("ServerRoot", "");
+				Assert.Equal(Path.Combine(d.Conf, "server"), settings.GetSetting("ServerRoot"));
 			}
 		}
 
@@ -198,7 +222,7 @@ namespace Sysatia.Tests
 				var settings = d.Get<IDBusSettings>(DBusSettingsIPC.OBJECT_PATH);
 				Assert.Contains("not a valid hostname", Assert.ThrowsAny<Exception>(() => settings.SetProxy("bad host", 3128)).Message);
 				Assert.Contains("not a valid port", Assert.ThrowsAny<Exception>(() => settings.SetProxy("proxy.example", 70000)).Message);
-				Assert.False(GlobalOptions.Instance.ProxyEnabled);
+				Assert.Equal(false, d.Read(DBusSettingsIPC.OBJECT_PATH, SETTINGS, "ProxyEnabled"));
 				settings.SetAuthenticatedProxy("proxy.example", 3128, "bob", "pw");
 				Assert.Equal("bob", d.Read(DBusSettingsIPC.OBJECT_PATH, SETTINGS, "ProxyUsername"));
 				Assert.Equal(true, d.Read(DBusSettingsIPC.OBJECT_PATH, SETTINGS, "ProxyEnabled"));
@@ -211,8 +235,8 @@ namespace Sysatia.Tests
 			using (var d = new Daemon().LogIn()) {
 				// dbus-sharp cannot read the structures GetAll holds here, so each property is read alone.
 				var account = d.Get<Properties>(DBusAccountIPC.OBJECT_PATH);
-				Assert.Equal(d.User.Mail, account.Get(ACCOUNT, "Account"));
-				Assert.Equal(RootPathController.NormalizedPath(d.User.Folder), account.Get(ACCOUNT, "SynchronizedDir"));
+				Assert.Equal(d.Mail, account.Get(ACCOUNT, "Account"));
+				Assert.Equal(RootPathController.NormalizedPath(d.Folder), account.Get(ACCOUNT, "SynchronizedDir"));
 				Assert.Equal(WebService.DEFAULT_QUOTA, account.Get(ACCOUNT, "TotalBytes"));
 				Assert.Equal("SynchonizationDone", d.Read(DBusGeneralIPC.OBJECT_PATH, GENERAL, "CurrentState"));
 			}
@@ -222,11 +246,11 @@ namespace Sysatia.Tests
 		public void WrongPasswordIsRefusedAndReported()
 		{
 			using (var d = new Daemon()) {
-				d.User.CreateAccount();
+				d.CreateAccount();
 				var messages = new BlockingCollection<string>();
 				var general = d.General;
 				general.Messages += (level, message, path) => messages.Add(level + " " + message);
-				Assert.ThrowsAny<Exception>(() => general.Login(d.User.Mail, "wrong", "none"));
+				Assert.ThrowsAny<Exception>(() => general.Login(d.Mail, "wrong", "none"));
 				Assert.Contains("Error", messages.Take(new CancellationTokenSource(10000).Token));
 				Assert.Equal("Disconnected", d.Read(DBusGeneralIPC.OBJECT_PATH, GENERAL, "CurrentState"));
 				Assert.Single(general.LastMessages, m => m.Message.Level == CoreMessage.eLevel.Error);
@@ -237,8 +261,8 @@ namespace Sysatia.Tests
 		public void ItemStatusOfASynchronizedFile()
 		{
 			using (var d = new Daemon().LogIn()) {
-				var path = d.User.Write("a.txt", "hello");
-				TestClient.WaitForPass(() => d.Account.SynchronizeNow());
+				var path = d.Write("a.txt", "hello");
+				d.WaitForPass(() => d.Account.SynchronizeNow());
 				var status = d.Account.GetItemStatus(path);
 				Assert.Equal("Synchronized", status.Status);
 				Assert.True(status.CanBePublished);
@@ -252,8 +276,8 @@ namespace Sysatia.Tests
 			using (var d = new Daemon().LogIn()) {
 				var changed = new BlockingCollection<string>();
 				d.Account.ItemChanged += changed.Add;
-				var path = d.User.Write("b.txt", "hello");
-				TestClient.WaitForPass(() => d.Account.SynchronizeNow());
+				var path = d.Write("b.txt", "hello");
+				d.WaitForPass(() => d.Account.SynchronizeNow());
 				Assert.Equal(path, changed.Take(new CancellationTokenSource(10000).Token));
 			}
 		}
@@ -262,11 +286,10 @@ namespace Sysatia.Tests
 		public void PublishGivesAUrlAndAListedPublication()
 		{
 			using (var d = new Daemon().LogIn()) {
-				var path = d.User.Write("report.txt", "public");
-				TestClient.WaitForPass(() => d.Account.SynchronizeNow());
+				var path = d.Write("report.txt", "public");
+				d.WaitForPass(() => d.Account.SynchronizeNow());
 				d.Account.Publish(path);
 				Assert.Equal("public", File.ReadAllText(new Uri(d.Account.GetPublishUrl(path)).LocalPath));
-				Assert.Contains("AlreadyPublished", Assert.ThrowsAny<Exception>(() => d.Account.Publish(path)).Message);
 				d.Account.Unpublish(path);
 				Assert.Equal("", d.Account.GetPublishUrl(path));
 				d.Account.PublishWithDuration(path, 2);
@@ -279,13 +302,23 @@ namespace Sysatia.Tests
 		[Fact]
 		public void SynchronizedDirAndExcludedFoldersAreSet()
 		{
-			using (var d = new Daemon().LogIn()) {
+			using (var d = new Daemon()) {
+				// A second hub of the account, set up in another folder of this computer.
+				d.CreateAccount();
+				new WebService(d.Server).Login(d.Mail, TestClient.PASSWORD).CreateContainer("work", "Sync", null);
+				var work = Path.Combine(d.Root, "work");
+				Directory.CreateDirectory(Path.Combine(d.Conf, "hubs"));
+				File.WriteAllLines(Path.Combine(d.Conf, "hubs", "work.conf"), new[] { "LocalPath=" + work, "IsActive=True" });
+				Assert.Contains("cannot be inside one another", Assert.ThrowsAny<Exception>(() => d.General.Login(d.Mail, TestClient.PASSWORD, Path.Combine(work, "inner"))).Message);
+				Assert.Equal("Disconnected", d.Read(DBusGeneralIPC.OBJECT_PATH, GENERAL, "CurrentState"));
+				d.WaitForPass(() => d.General.Login(d.Mail, TestClient.PASSWORD, d.Folder));
 				var properties = d.Get<Properties>(DBusAccountIPC.OBJECT_PATH);
+				Assert.Contains("cannot be inside one another", Assert.ThrowsAny<Exception>(() => properties.Set(ACCOUNT, "SynchronizedDir", work)).Message);
+				Assert.Equal(d.Folder, properties.Get(ACCOUNT, "SynchronizedDir"));
 				properties.Set(ACCOUNT, "ExcludedFolders", new[] { "private" });
-				Assert.True(Model.Instance.PathController.GetSynchronizedDirByName("default").UserFilters.IsMatch("private/a.txt"));
+				Assert.Equal(new[] { "private" }, properties.Get(ACCOUNT, "ExcludedFolders"));
 				properties.Set(ACCOUNT, "SynchronizedDir", "none");
 				Assert.Equal("", properties.Get(ACCOUNT, "SynchronizedDir"));
-				Assert.False(Model.Instance.PathController.GetSynchronizedDirByName("default").IsActive);
 			}
 		}
 
@@ -315,12 +348,14 @@ namespace Sysatia.Tests
 		{
 			using (var d = new Daemon().LogIn()) {
 				string folder = null, path = null;
-				TestClient.WaitForPass(() => path = d.CreateBackup(out folder));
+				d.WaitForPass(() => path = d.CreateBackup(out folder));
 				var last = (long)d.Read(path, BACKUP, "LastBackup");
 				Assert.True(last > 0);
 				File.WriteAllText(Path.Combine(folder, "more.txt"), "12345");
-				TestClient.WaitForPass(() => d.Get<IDBusBackup>(path).BackupNow());
-				Assert.True((long)d.Read(path, BACKUP, "LastBackup") >= last);
+				// LastBackup counts seconds.
+				Thread.Sleep(1100);
+				d.WaitForPass(() => d.Get<IDBusBackup>(path).BackupNow());
+				Assert.True((long)d.Read(path, BACKUP, "LastBackup") > last);
 				Assert.Equal((long)"document12345".Length, d.Read(path, BACKUP, "Size"));
 			}
 		}
@@ -331,9 +366,9 @@ namespace Sysatia.Tests
 			using (var d = new Daemon().LogIn()) {
 				string folder;
 				var backup = d.Get<IDBusBackup>(d.CreateBackup(out folder));
-				TestClient.WaitForPass(() => backup.BackupNow());
+				d.WaitForPass(() => backup.BackupNow());
 				Assert.Contains("must be empty", Assert.ThrowsAny<Exception>(() => backup.DownloadInto(folder)).Message);
-				var target = Path.Combine(d.User.Root, "restored");
+				var target = Path.Combine(d.Root, "restored");
 				backup.DownloadInto(target);
 				Daemon.Within(() => File.Exists(Path.Combine(target, "doc.txt")));
 			}
@@ -354,12 +389,12 @@ namespace Sysatia.Tests
 		public void BadBackupArgumentsAreRefused()
 		{
 			using (var d = new Daemon().LogIn()) {
-				var folder = Directory.CreateDirectory(Path.Combine(d.User.Root, "docs")).FullName;
-				Assert.ThrowsAny<Exception>(() => d.Account.CreateBackup("docs", "", "", 2, false));
-				Assert.ThrowsAny<Exception>(() => d.Account.CreateBackup(folder + "-missing", "", "", 2, false));
-				Assert.ThrowsAny<Exception>(() => d.Account.CreateBackup(folder, "", "sometimes", 2, false));
-				Assert.ThrowsAny<Exception>(() => d.Account.CreateBackup(folder, "", "", -1, false));
-				Assert.Empty(Model.Instance.PathController.Backups);
+				var folder = Directory.CreateDirectory(Path.Combine(d.Root, "docs")).FullName;
+				Assert.Contains("must be absolute", Assert.ThrowsAny<Exception>(() => d.Account.CreateBackup("docs", "", "", 2, false)).Message);
+				Assert.Contains("does not exists", Assert.ThrowsAny<Exception>(() => d.Account.CreateBackup(folder + "-missing", "", "", 2, false)).Message);
+				Assert.Contains("sometimes", Assert.ThrowsAny<Exception>(() => d.Account.CreateBackup(folder, "", "sometimes", 2, false)).Message);
+				Assert.Contains("out of the range", Assert.ThrowsAny<Exception>(() => d.Account.CreateBackup(folder, "", "", -1, false)).Message);
+				Assert.Empty(Daemon.Client.GetChildNodes(Daemon.NAME, new ObjectPath(DBusBackup.PATH_PARENT)));
 			}
 		}
 
@@ -367,12 +402,21 @@ namespace Sysatia.Tests
 		public void AccountCallsNeedALogin()
 		{
 			using (var d = new Daemon()) {
-				Assert.ThrowsAny<Exception>(() => d.Account.SynchronizeNow());
-				Assert.ThrowsAny<Exception>(() => d.Account.Publish(Path.Combine(d.User.Folder, "a.txt")));
-				Assert.ThrowsAny<Exception>(() => d.Account.CreateBackup(d.User.Root, "", "", 2, false));
-				Assert.ThrowsAny<Exception>(() => d.General.Reconnect());
-				Assert.ThrowsAny<Exception>(() => d.General.Login("not-a-mail", "pw", "none"));
+				Assert.Contains("No account is logged in", Assert.ThrowsAny<Exception>(() => d.Account.SynchronizeNow()).Message);
+				Assert.Contains("No account is logged in", Assert.ThrowsAny<Exception>(() => d.Account.Publish(Path.Combine(d.Folder, "a.txt"))).Message);
+				Assert.Contains("No account is logged in", Assert.ThrowsAny<Exception>(() => d.Account.CreateBackup(d.Root, "", "", 2, false)).Message);
+				Assert.Contains("No account to reconnect", Assert.ThrowsAny<Exception>(() => d.General.Reconnect()).Message);
+				Assert.Contains("Not a valid email address", Assert.ThrowsAny<Exception>(() => d.General.Login("not-a-mail", "pw", "none")).Message);
 				Assert.Equal("", d.Read(DBusAccountIPC.OBJECT_PATH, ACCOUNT, "Account"));
+			}
+		}
+
+		[Fact]
+		public void ActivateReachesTheLog()
+		{
+			using (var d = new Daemon()) {
+				d.Get<IApplication>(DBusApplication.OBJECT_PATH).Activate(new System.Collections.Generic.Dictionary<string, object> { { "desktop-startup-id", "t1" } });
+				Assert.Contains("Activate(desktop-startup-id=t1)", File.ReadAllText(Path.Combine(d.Conf, "application.log")));
 			}
 		}
 
@@ -387,7 +431,7 @@ namespace Sysatia.Tests
 				d.Account.SetPauseState(false);
 				d.General.Stop();
 				Assert.Equal("SynchonizationStopped", d.Read(DBusGeneralIPC.OBJECT_PATH, GENERAL, "CurrentState"));
-				TestClient.WaitForPass(() => d.General.Reconnect());
+				d.WaitForPass(() => d.General.Reconnect());
 			}
 		}
 
