@@ -136,10 +136,16 @@ namespace Telmeria.Sysatia.Sync
 				_items.Add(file.FullPath);
 		}
 
-		internal void Clear(string container)
+		internal List<string> Marked(string container)
 		{
 			lock (_items)
-				_items.RemoveWhere(i => i.StartsWith(container + "/", StringComparison.Ordinal));
+				return _items.Where(i => i.StartsWith(container + "/", StringComparison.Ordinal)).ToList();
+		}
+
+		internal void Clear(IEnumerable<string> items)
+		{
+			lock (_items)
+				_items.ExceptWith(items);
 		}
 	}
 
@@ -397,6 +403,7 @@ namespace Telmeria.Sysatia.Sync
 			var session = Session;
 			return Task.Run(() => {
 				backup.IsWorking = true;
+				BeginWork();
 				try {
 					Directory.CreateDirectory(localPath);
 					foreach (var file in session.ListFiles(backup.Name).OrderBy(f => f.RelativePath, StringComparer.Ordinal)) {
@@ -411,6 +418,7 @@ namespace Telmeria.Sysatia.Sync
 					OnWarn(new WarnEventArgs(WarnEventArgs.eWarnLevel.error, backup.DisplayName, ex.Message, false));
 					throw;
 				} finally {
+					EndWork();
 					backup.IsWorking = false;
 				}
 			});

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Threading;
+using System.Threading.Tasks;
 using Telmeria.Sysatia.Interface.Constant;
 using Telmeria.Sysatia.Sync.AI;
 using Telmeria.Sysatia.Sync.Database;
@@ -20,22 +21,26 @@ namespace Telmeria.Sysatia.Sync
 	/// </summary>
 	public partial class Model
 	{
-		enum OpKind { Upload, Download, DeleteLocal, DeleteRemote, CreateLocalFolder, CreateRemoteFolder, Conflict, Record, Forget }
+		internal enum OpKind { Upload, Download, DeleteLocal, DeleteRemote, CreateLocalFolder, CreateRemoteFolder, Conflict, Record, Forget }
 
-		class LocalItem
+		internal class LocalItem
 		{
 			public bool Folder;
 			public long Size;
 			public long Modified;
 		}
 
-		class Op
+		internal class Op
 		{
 			public OpKind Kind;
 			public LocalContainer Container;
 			public string RelativePath;
 			public LocalItem Local;
 			public RemoteFile Remote;
+			/// <summary>Bytes its transfer moved.</summary>
+			public long Moved;
+
+			public string FullPath { get { return Container.Name + "/" + RelativePath; } }
 		}
 
 		readonly AutoResetEvent _wake = new AutoResetEvent(false);
@@ -48,11 +53,20 @@ namespace Telmeria.Sysatia.Sync
 		Timer _changeTimer;
 
 		internal readonly object StatusLock = new object();
+		/// <summary>
+		/// The figures of the work under way, passes and transfers: empty again once the last of
+		/// them ends.
+		/// </summary>
 		internal SynchronizationStatus Status = new SynchronizationStatus();
+		int _works;
 		/// <summary>Held by a pass, and by what must not run during one.</summary>
 		readonly object _passLock = new object();
+		/// <summary>The container a pass works on, which its failure names.</summary>
+		LocalContainer _current;
 		internal readonly SpeedMeter UploadMeter = new SpeedMeter();
 		internal readonly SpeedMeter DownloadMeter = new SpeedMeter();
+		readonly Throttle _uploadThrottle = new Throttle();
+		readonly Throttle _downloadThrottle = new Throttle();
 
 		void StartEngine()
 		{
@@ -115,9 +129,7 @@ namespace Telmeria.Sysatia.Sync
 			if (string.IsNullOrEmpty(relativePath) || SystemFilters.IsMatch(relativePath) || dir.UserFilters.IsMatch(relativePath))
 				return;
 			// An item as it was last synchronized is not a change, e.g. the engine's own download.
-			var known = dir.GetFile(relativePath);
-			var file = new FileInfo(path);
-			if (known != null && (known.Folder ? Directory.Exists(path) : file.Exists && file.Length == known.Size && file.LastWriteTimeUtc.Ticks == known.LocalModified))
+			if (InStep(dir, relativePath))
 				return;
 			DirtyObjects.MarkAsDirty(new FrozenFile(dir.Freeze(), relativePath, false));
 			try {
@@ -125,6 +137,19 @@ namespace Telmeria.Sysatia.Sync
 			} catch (ObjectDisposedException) {
 				// The engine stopped meanwhile.
 			}
+		}
+
+		/// <summary>
+		/// Whether a hub's item stands on disk as it was last synchronized, or is gone with its record.
+		/// </summary>
+		static bool InStep(SynchronizedDir dir, string relativePath)
+		{
+			var known = dir.GetFile(relativePath);
+			var path = RootPathController.Combine(dir.LocalPath, relativePath);
+			var file = new FileInfo(path);
+			if (known == null)
+				return !file.Exists && !Directory.Exists(path);
+			return known.Folder ? Directory.Exists(path) : file.Exists && file.Length == known.Size && file.LastWriteTimeUtc.Ticks == known.LocalModified;
 		}
 
 		/// <summary>
@@ -164,8 +189,10 @@ namespace Telmeria.Sysatia.Sync
 							RunPass();
 					} catch (Exception ex) {
 						Log.Main.Error("Synchronization pass failed: {0}", ex);
-						OnStatus(new SynchonizationStatusEventArgs(SynchonizationStatusEventArgs.eStatus.IndexingWholeError,
-							null, ex.Message));
+						var container = _current ?? PathController.GetSynchronizedDirByName("default");
+						if (container != null)
+							OnStatus(new SynchonizationStatusEventArgs(SynchonizationStatusEventArgs.eStatus.IndexingWholeError,
+								container.File, ex.Message));
 					}
 				}
 				if (!_stopping && !_forced)
@@ -176,6 +203,7 @@ namespace Telmeria.Sysatia.Sync
 		void RunPass()
 		{
 			var session = Session;
+			_current = null;
 			if (StateManager.CurrentState != StateManager.State.Starting)
 				StateManager.ChangeState(StateManager.State.Started);
 			StateManager.IsIndexing = true;
@@ -189,6 +217,7 @@ namespace Telmeria.Sysatia.Sync
 			var backups = new List<BackupDir>();
 			var watched = new List<SynchronizedDir>();
 			foreach (var dir in PathController.SynchronizedDirs.Where(d => d.IsActive && d.LocalPath != null)) {
+				_current = dir;
 				try {
 					ops.AddRange(PlanSynchronizedDir(session, dir));
 					watched.Add(dir);
@@ -199,6 +228,7 @@ namespace Telmeria.Sysatia.Sync
 			}
 			foreach (var backup in PathController.Backups.Where(b => b.Owned && Directory.Exists(b.LocalPath)
 					&& (queued.Contains(b.Name) || b.IsDue(DateTime.UtcNow)))) {
+				_current = backup;
 				try {
 					ops.AddRange(PlanBackup(session, backup));
 					backup.IsWorking = true;
@@ -211,42 +241,84 @@ namespace Telmeria.Sysatia.Sync
 			Watch(watched.Where(d => Directory.Exists(d.LocalPath)));
 			StateManager.IsIndexing = false;
 			OnStatus(new SynchonizationStatusEventArgs(SynchonizationStatusEventArgs.eStatus.IndexingWholeDone, null));
-			bool work = ops.Any(o => o.Kind != OpKind.Record && o.Kind != OpKind.Forget);
-			// The counters tell of the last pass that had something to do.
-			if (work) {
+			BeginWork();
+			try {
 				lock (StatusLock) {
-					Status = new SynchronizationStatus();
 					foreach (var op in ops) {
-						if (op.Kind == OpKind.Upload) {
-							Status.TotalUploads++;
-							Status.TotalBytesToUpload += op.Local.Size;
-						} else if (op.Kind == OpKind.Download) {
-							Status.TotalDownloads++;
-							Status.TotalBytesToDownload += op.Remote.Size;
-						} else if (op.Kind != OpKind.Record && op.Kind != OpKind.Forget)
+						if (op.Kind == OpKind.Upload)
+							Status.Add(true, 1, op.Local.Size, 0, 0);
+						else if (op.Kind == OpKind.Download)
+							Status.Add(false, 1, op.Remote.Size, 0, 0);
+						else if (op.Kind != OpKind.Record && op.Kind != OpKind.Forget)
 							Status.TotalMiscOperations++;
 					}
 				}
-				StateManager.ChangeState(StateManager.State.Synchonizing);
-			}
-			foreach (var op in ops) {
-				if (_stopping)
-					break;
-				Execute(session, op);
-			}
-			foreach (var container in ops.Select(o => o.Container).Concat(PathController.SynchronizedDirs).Distinct()) {
-				container.SaveState();
-				DirtyObjects.Clear(container.Name);
-			}
-			foreach (var backup in backups) {
-				if (!_stopping)
+				if (ops.Any(o => o.Kind != OpKind.Record && o.Kind != OpKind.Forget))
+					StateManager.ChangeState(StateManager.State.Synchonizing);
+				var unsynchronized = ExecuteAll(session, ops);
+				foreach (var container in ops.Select(o => o.Container).Concat(PathController.SynchronizedDirs).Distinct()) {
+					_current = container;
+					container.SaveState();
+				}
+				// What is synchronized is dirty no more.
+				foreach (var dir in PathController.SynchronizedDirs.Where(d => d.LocalPath != null))
+					DirtyObjects.Clear(DirtyObjects.Marked(dir.Name).Where(m => InStep(dir, m.Substring(dir.Name.Length + 1))));
+				// A backup is done once all its files went up; otherwise the next pass tries again.
+				foreach (var backup in backups.Where(b => !_stopping && !ops.Any(o => o.Container == b && unsynchronized.Contains(o.FullPath))))
 					backup.LastBackup = DateTime.UtcNow;
-				backup.IsWorking = false;
+				if (ops.Count > 0)
+					UpdateQuota();
+			} finally {
+				foreach (var backup in backups)
+					backup.IsWorking = false;
+				EndWork();
 			}
-			if (ops.Count > 0)
-				UpdateQuota();
 			if (!_stopping)
 				StateManager.ChangeState(StateManager.State.SynchonizationDone);
+		}
+
+		/// <summary>
+		/// Runs the operations in their order, but for the transfers: up to
+		/// NetworkSimultaneousConnections of them run at once, and the deletions, which come last,
+		/// wait for them. Returns the items left unsynchronized.
+		/// </summary>
+		HashSet<string> ExecuteAll(Session session, List<Op> ops)
+		{
+			var unsynchronized = new HashSet<string>(ops.Select(o => o.FullPath), StringComparer.Ordinal);
+			Action<Op> run = op => {
+				if (Execute(session, op))
+					lock (unsynchronized)
+						unsynchronized.Remove(op.FullPath);
+			};
+			var transfers = new List<Task>();
+			Action wait = () => Task.WhenAll(transfers).ContinueWith(t => { }).Wait();
+			var slots = new SemaphoreSlim((int)Math.Max(1, GlobalOptions.Instance.NetworkSimultaneousConnections));
+			try {
+				foreach (var op in ops) {
+					if (_stopping)
+						break;
+					if (op.Kind == OpKind.Upload || op.Kind == OpKind.Download) {
+						slots.Wait();
+						transfers.Add(Task.Factory.StartNew(() => {
+							try {
+								run(op);
+							} finally {
+								slots.Release();
+							}
+						}, TaskCreationOptions.LongRunning));
+					} else {
+						if (op.Kind == OpKind.DeleteLocal || op.Kind == OpKind.DeleteRemote)
+							wait();
+						run(op);
+					}
+				}
+			} finally {
+				// No transfer outlives its pass.
+				wait();
+			}
+			foreach (var transfer in transfers)
+				transfer.GetAwaiter().GetResult();
+			return unsynchronized;
 		}
 
 		/// <summary>
@@ -362,23 +434,65 @@ namespace Telmeria.Sysatia.Sync
 			return own > 0 && shared > 0 ? Math.Min(own, shared) : Math.Max(own, shared);
 		}
 
-		RemoteFile Upload(Session session, LocalContainer container, string relativePath)
+		void BeginWork()
+		{
+			lock (StatusLock)
+				_works++;
+		}
+
+		void EndWork()
+		{
+			lock (StatusLock) {
+				if (--_works == 0)
+					Status = new SynchronizationStatus();
+			}
+		}
+
+		/// <summary>
+		/// A transfer's source, read no faster than the direction's limit, which every transfer of
+		/// that direction shares, and counted in the figures. A transfer the pass planned (op) was
+		/// counted in the totals beforehand, and Execute settles it; another one is counted in
+		/// them here, and once it ends, failed or not, it is completed with what it moved as its
+		/// total.
+		/// </summary>
+		Stream Transfer(Stream source, bool upload, long size, Op op)
+		{
+			bool planned = op != null;
+			op = op ?? new Op();
+			if (!planned) {
+				BeginWork();
+				lock (StatusLock)
+					Status.Add(upload, 1, size, 0, 0);
+			}
+			return new ThrottledStream(source, upload ? _uploadThrottle : _downloadThrottle,
+				Limit(upload ? GlobalOptions.Instance.UploadSpeedLimit : GlobalOptions.Instance.DownloadSpeedLimit), n => {
+					(upload ? UploadMeter : DownloadMeter).Add(n);
+					lock (StatusLock) {
+						op.Moved += n;
+						Status.Add(upload, 0, 0, 0, n);
+					}
+				}, () => {
+					if (planned)
+						return;
+					lock (StatusLock)
+						Status.Add(upload, 0, op.Moved - size, 1, 0);
+					EndWork();
+				});
+		}
+
+		RemoteFile Upload(Session session, LocalContainer container, string relativePath, Op op = null)
 		{
 			int versions = container is BackupDir ? ((BackupDir)container).VersionsKept : 0;
 			var path = RootPathController.Combine(container.LocalPath, relativePath);
-			using (var input = new ThrottledStream(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite),
-					Limit(GlobalOptions.Instance.UploadSpeedLimit), n => {
-						UploadMeter.Add(n);
-						lock (StatusLock)
-							Status.BytesUploaded += n;
-					}))
+			var file = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+			using (var input = Transfer(file, true, op == null ? file.Length : op.Local.Size, op))
 				return session.Upload(container.Name, relativePath, input, versions);
 		}
 
 		/// <summary>
 		/// Downloads through a temporary file, so a failure leaves the target as it was.
 		/// </summary>
-		internal void Download(Session session, string container, string relativePath, string version, string target, long size)
+		internal void Download(Session session, string container, string relativePath, string version, string target, long size, Op op = null)
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(target));
 			try {
@@ -389,12 +503,7 @@ namespace Telmeria.Sysatia.Sync
 				// No drive information here: the copy itself tells.
 			}
 			var temporary = target + ".sysatia-tmp";
-			using (var input = new ThrottledStream(session.OpenRead(container, relativePath, version),
-					Limit(GlobalOptions.Instance.DownloadSpeedLimit), n => {
-						DownloadMeter.Add(n);
-						lock (StatusLock)
-							Status.BytesDownloaded += n;
-					}))
+			using (var input = Transfer(session.OpenRead(container, relativePath, version), false, size, op))
 			using (var output = File.Create(temporary))
 				input.CopyTo(output);
 			if (File.Exists(target))
@@ -432,25 +541,27 @@ namespace Telmeria.Sysatia.Sync
 			});
 		}
 
-		void Execute(Session session, Op op)
+		/// <summary>
+		/// Runs an operation; false when it failed or was skipped. An item whose name this system
+		/// refuses is skipped with a conflict of its kind. Failed or not, the operation is completed
+		/// in the figures, and a transfer's total is what it moved.
+		/// </summary>
+		bool Execute(Session session, Op op)
 		{
 			var container = op.Container;
-			var path = RootPathController.Combine(container.LocalPath, op.RelativePath);
+			_current = container;
 			var target = new FrozenFile(container.Freeze(), op.RelativePath, (op.Local != null && op.Local.Folder) || (op.Remote != null && op.Remote.Folder));
 			try {
+				var path = RootPathController.Combine(container.LocalPath, op.RelativePath);
 				switch (op.Kind) {
 				case OpKind.Upload:
-					var uploaded = Upload(session, container, op.RelativePath);
+					var uploaded = Upload(session, container, op.RelativePath, op);
 					container.SetFile(new FrozenFile(container.Freeze(), op.RelativePath, false) {
 						Size = op.Local.Size, LocalModified = op.Local.Modified, RemoteVersion = uploaded.Version });
-					lock (StatusLock)
-						Status.CompletedUploads++;
 					break;
 				case OpKind.Download:
-					Download(session, container.Name, op.RelativePath, null, path, op.Remote.Size);
+					Download(session, container.Name, op.RelativePath, null, path, op.Remote.Size, op);
 					Record(container, op.RelativePath, false, op.Remote);
-					lock (StatusLock)
-						Status.CompletedDownloads++;
 					break;
 				case OpKind.CreateLocalFolder:
 					Directory.CreateDirectory(path);
@@ -479,23 +590,34 @@ namespace Telmeria.Sysatia.Sync
 					Conflict(session, container, op, path);
 					break;
 				}
-				if (op.Kind != OpKind.Record && op.Kind != OpKind.Forget) {
-					if (op.Kind != OpKind.Upload && op.Kind != OpKind.Download)
-						lock (StatusLock)
-							Status.CompletedMiscOperations++;
-					if (container is SynchronizedDir) {
-						PlatformManager.Instance.ItemChanged(path);
-						OnStatus(new SynchonizationStatusEventArgs(SynchonizationStatusEventArgs.eStatus.Modified, target));
-					}
+				if (op.Kind != OpKind.Record && op.Kind != OpKind.Forget && container is SynchronizedDir) {
+					PlatformManager.Instance.ItemChanged(path);
+					OnStatus(new SynchonizationStatusEventArgs(SynchonizationStatusEventArgs.eStatus.Modified, target));
 				}
+				return true;
 			} catch (WebServiceException ex) when (ex.Status == WebserviceStatus.QuotaExceeded) {
 				OnStatus(new SynchonizationStatusEventArgs(SynchonizationStatusEventArgs.eStatus.QuotaExceeded, target, ex.Message));
+			} catch (Exception ex) when (ex is PathTooLongException || ex is NotSupportedException || ex.GetType() == typeof(ArgumentException)) {
+				Log.Main.Warn("{0} of {1} refused: {2}", op.Kind, target.FullPath, ex.Message);
+				OnConflict(new ConflictEventArgs(target, null, ex is PathTooLongException ? ConflictEventArgs.ConflictKind.TooLongName
+					: op.RelativePath.Split('/').Any(n => n.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0) ? ConflictEventArgs.ConflictKind.IllegalCharacter
+					: ConflictEventArgs.ConflictKind.IllegalName));
 			} catch (IOException ex) when (ex.Data.Contains("BytesNeeded")) {
 				OnStatus(new SynchonizationStatusEventArgs(SynchonizationStatusEventArgs.eStatus.DiskSpaceNeeded, target, ex.Message, (long)ex.Data["BytesNeeded"]));
 			} catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is WebServiceException) {
 				Log.Main.Warn("{0} of {1} skipped: {2}", op.Kind, target.FullPath, ex);
 				OnStatus(new SynchonizationStatusEventArgs(SynchonizationStatusEventArgs.eStatus.Skipped, target, ex.Message));
+			} finally {
+				lock (StatusLock) {
+					if (op.Kind == OpKind.Upload)
+						Status.Add(true, 0, op.Moved - op.Local.Size, 1, 0);
+					else if (op.Kind == OpKind.Download)
+						Status.Add(false, 0, op.Moved - op.Remote.Size, 1, 0);
+					else if (op.Kind != OpKind.Record && op.Kind != OpKind.Forget)
+						Status.CompletedMiscOperations++;
+				}
 			}
+			return false;
 		}
 
 		/// <summary>

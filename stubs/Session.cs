@@ -32,6 +32,11 @@ namespace Telmeria.WS
 
 	public class Session
 	{
+		/// <summary>
+		/// Held while the stored files change or are counted, so that transfers may run at once.
+		/// </summary>
+		static readonly object _lock = new object();
+
 		readonly WebService _ws;
 		readonly string _folder;
 		readonly Dictionary<string, string> _account;
@@ -157,14 +162,16 @@ namespace Telmeria.WS
 			var temporary = path + ".uploading";
 			using (var output = File.Create(temporary))
 				content.CopyTo(output);
-			KeepVersion(container, relativePath, versionsKept);
-			if (File.Exists(path))
-				File.Delete(path);
-			File.Move(temporary, path);
-			// Each upload is a new version, even within the file system's timestamp resolution.
-			var previous = File.GetLastWriteTimeUtc(path);
-			File.SetLastWriteTimeUtc(path, new DateTime(Math.Max(DateTime.UtcNow.Ticks, previous.Ticks + 1), DateTimeKind.Utc));
-			return Describe(Path.Combine(ExistingContainer(container), "files"), new FileInfo(path));
+			lock (_lock) {
+				KeepVersion(container, relativePath, versionsKept);
+				if (File.Exists(path))
+					File.Delete(path);
+				File.Move(temporary, path);
+				// Each upload is a new version, even within the file system's timestamp resolution.
+				var previous = File.GetLastWriteTimeUtc(path);
+				File.SetLastWriteTimeUtc(path, new DateTime(Math.Max(DateTime.UtcNow.Ticks, previous.Ticks + 1), DateTimeKind.Utc));
+				return Describe(Path.Combine(ExistingContainer(container), "files"), new FileInfo(path));
+			}
 		}
 
 		void KeepVersion(string container, string relativePath, int versionsKept)
@@ -301,10 +308,12 @@ namespace Telmeria.WS
 		public Tuple<long, long> GetQuota()
 		{
 			var containers = Path.Combine(_folder, "containers");
-			long used = Directory.Exists(containers)
-				? Directory.EnumerateFiles(containers, "*", SearchOption.AllDirectories)
-					.Where(f => Path.GetFileName(f) != "container.txt").Sum(f => new FileInfo(f).Length)
-				: 0;
+			long used;
+			lock (_lock)
+				used = Directory.Exists(containers)
+					? Directory.EnumerateFiles(containers, "*", SearchOption.AllDirectories)
+						.Where(f => Path.GetFileName(f) != "container.txt").Sum(f => new FileInfo(f).Length)
+					: 0;
 			return Tuple.Create(used, long.Parse(WebService.ReadProperties(Path.Combine(_folder, "account.txt"))["Quota"]));
 		}
 

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 namespace Telmeria.Sysatia.Sync.AI
 {
 	/// <summary>
-	/// The counters of the current or last synchronization pass.
+	/// The counters of the work under way: a pass, or a transfer outside of one.
 	/// </summary>
 	public class SynchronizationStatus
 	{
@@ -26,6 +26,21 @@ namespace Telmeria.Sysatia.Sync.AI
 		public SynchronizationStatus Copy()
 		{
 			return (SynchronizationStatus)MemberwiseClone();
+		}
+
+		internal void Add(bool upload, int transfers, long totalBytes, int completed, long bytes)
+		{
+			if (upload) {
+				TotalUploads += transfers;
+				TotalBytesToUpload += totalBytes;
+				CompletedUploads += completed;
+				BytesUploaded += bytes;
+			} else {
+				TotalDownloads += transfers;
+				TotalBytesToDownload += totalBytes;
+				CompletedDownloads += completed;
+				BytesDownloaded += bytes;
+			}
 		}
 	}
 
@@ -107,22 +122,43 @@ namespace Telmeria.Sysatia.Sync.AI
 	}
 
 	/// <summary>
-	/// Reads a stream no faster than a limit (bytes per second, 0 for none), reporting what it
-	/// reads.
+	/// A speed limit shared by several streams: each read takes its time after the reads before it.
+	/// </summary>
+	internal class Throttle
+	{
+		DateTime _free = DateTime.MinValue;
+
+		public void Take(long bytes, long limit)
+		{
+			TimeSpan due;
+			lock (this) {
+				var now = DateTime.UtcNow;
+				_free = (_free > now ? _free : now) + TimeSpan.FromSeconds((double)bytes / limit);
+				due = _free - now;
+			}
+			Thread.Sleep(due);
+		}
+	}
+
+	/// <summary>
+	/// Reads a stream no faster than a limit (bytes per second, 0 for none) shared through a
+	/// throttle, reporting what it reads, and once it is closed.
 	/// </summary>
 	internal class ThrottledStream : Stream
 	{
 		readonly Stream _inner;
+		readonly Throttle _throttle;
 		readonly long _limit;
 		readonly Action<long> _progress;
-		readonly DateTime _start = DateTime.UtcNow;
-		long _read;
+		Action _closed;
 
-		public ThrottledStream(Stream inner, long limit, Action<long> progress)
+		public ThrottledStream(Stream inner, Throttle throttle, long limit, Action<long> progress, Action closed)
 		{
 			_inner = inner;
+			_throttle = throttle;
 			_limit = limit;
 			_progress = progress;
+			_closed = closed;
 		}
 
 		public override int Read(byte[] buffer, int offset, int count)
@@ -130,13 +166,9 @@ namespace Telmeria.Sysatia.Sync.AI
 			if (_limit > 0)
 				count = (int)Math.Min(count, Math.Max(_limit / 4, 1));
 			int n = _inner.Read(buffer, offset, count);
-			_read += n;
 			_progress(n);
-			if (_limit > 0) {
-				var due = TimeSpan.FromSeconds((double)_read / _limit) - (DateTime.UtcNow - _start);
-				if (due > TimeSpan.Zero)
-					Thread.Sleep(due);
-			}
+			if (_limit > 0 && n > 0)
+				_throttle.Take(n, _limit);
 			return n;
 		}
 
@@ -152,8 +184,12 @@ namespace Telmeria.Sysatia.Sync.AI
 
 		protected override void Dispose(bool disposing)
 		{
-			if (disposing)
+			if (disposing) {
 				_inner.Dispose();
+				var closed = _closed;
+				_closed = null;
+				closed?.Invoke();
+			}
 			base.Dispose(disposing);
 		}
 	}

@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using Telmeria.Sysatia.Interface.Constant;
 using Telmeria.Sysatia.Sync;
+using Telmeria.Sysatia.Sync.AI;
 using Telmeria.Sysatia.Sync.AI.Publication;
 using Telmeria.Sysatia.Sync.IPC;
 using Telmeria.Sysatia.Sync.ViewModel;
@@ -21,6 +23,12 @@ namespace Sysatia.Tests
 			return Path.Combine(accounts, "containers", container, "files", relativePath);
 		}
 
+		static void SetQuota(TestClient client, long quota)
+		{
+			var account = Directory.GetFiles(Path.Combine(client.Server, "accounts"), "account.txt", SearchOption.AllDirectories).Single();
+			File.WriteAllText(account, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(account), "Quota=.*", "Quota=" + quota));
+		}
+
 		[Fact]
 		public void LocalFileReachesTheServerAndAnotherClient()
 		{
@@ -31,7 +39,6 @@ namespace Sysatia.Tests
 			TestClient.Synchronize();
 			Assert.Equal("hello", File.ReadAllText(ServerFile(a, "default", "docs/note.txt")));
 			Assert.Contains(events, e => e.Status == SynchonizationStatusEventArgs.eStatus.Modified && e.Target.RelativePath == "docs/note.txt");
-			Assert.Equal(1, Model.Instance.ApiProxy.GetSynchronizationStatus().CompletedUploads);
 
 			var b = a.Other("b").Use().LogIn();
 			Assert.Equal("hello", File.ReadAllText(Path.Combine(b.Folder, "docs", "note.txt")));
@@ -68,8 +75,16 @@ namespace Sysatia.Tests
 			a.Use();
 			a.Write("plan.txt", "from a, longer");
 			ConflictEventArgs conflict = null;
-			Model.Instance.ConflictEvent += (s, e) => conflict = e;
+			SynchronizationStatus during = null;
+			Model.Instance.ConflictEvent += (s, e) => {
+				conflict = e;
+				during = Model.Instance.ApiProxy.GetSynchronizationStatus();
+			};
 			TestClient.WaitForPass(() => Model.Instance.Login());
+			// The copies' bytes are counted in the totals, and the figures are gone with the pass.
+			Assert.Equal(during.TotalBytesToDownload, during.BytesDownloaded);
+			Assert.Equal(during.TotalBytesToUpload, during.BytesUploaded);
+			Assert.All(typeof(SynchronizationStatus).GetFields(), f => Assert.Equal(0L, Convert.ToInt64(f.GetValue(Model.Instance.ApiProxy.GetSynchronizationStatus()))));
 			Assert.Equal("plan.txt", conflict.First.RelativePath);
 			Assert.Equal("from b", File.ReadAllText(Path.Combine(a.Folder, "plan.txt")));
 			Assert.Equal("from a, longer", File.ReadAllText(conflict.Second.LocalPath));
@@ -219,15 +234,14 @@ namespace Sysatia.Tests
 		public void UploadsPastTheQuotaAreReportedAndSpeedLimitsHold()
 		{
 			var a = TestClient.Fresh().LogIn();
-			var account = Directory.GetFiles(Path.Combine(a.Server, "accounts"), "account.txt", SearchOption.AllDirectories).Single();
-			File.WriteAllText(account, File.ReadAllText(account).Replace("Quota=" + Telmeria.WS.WebService.DEFAULT_QUOTA, "Quota=10"));
+			SetQuota(a, 10);
 			a.Write("big.txt", new string('x', 40));
 			var statuses = new List<SynchonizationStatusEventArgs.eStatus>();
 			Model.Instance.SynchronizationStatusEvent += (s, e) => statuses.Add(e.Status);
 			TestClient.WaitForPass(() => Model.Instance.Login());
 			Assert.Contains(SynchonizationStatusEventArgs.eStatus.QuotaExceeded, statuses);
 
-			File.WriteAllText(account, File.ReadAllText(account).Replace("Quota=10", "Quota=1000000"));
+			SetQuota(a, 1000000);
 			GlobalOptions.Instance.UploadSpeedLimit = 20000;
 			a.Write("big.txt", new string('x', 40000));
 			var started = DateTime.UtcNow;
@@ -235,7 +249,8 @@ namespace Sysatia.Tests
 			Assert.True(DateTime.UtcNow - started > TimeSpan.FromSeconds(1.5));
 			Assert.True(File.Exists(ServerFile(a, "default", "big.txt")));
 		}
-			[Fact]
+
+		[Fact]
 		public void AnotherComputerTakesABackupOver()
 		{
 			var a = TestClient.Fresh().LogIn();
@@ -257,6 +272,87 @@ namespace Sysatia.Tests
 			a.Use();
 			TestClient.WaitForPass(() => Model.Instance.Login());
 			Assert.False(Model.Instance.PathController.Backups.Single().Owned);
+		}
+
+		[Fact]
+		public void AFailedPassNamesTheContainerItWorkedOn()
+		{
+			var a = TestClient.Fresh().LogIn();
+			// The hubs' state cannot be saved.
+			Directory.Delete(Path.Combine(a.Conf, "state"), true);
+			File.WriteAllText(Path.Combine(a.Conf, "state"), "");
+			var errors = new BlockingCollection<SynchonizationStatusEventArgs>();
+			Model.Instance.SynchronizationStatusEvent += (s, e) => {
+				if (e.Status == SynchonizationStatusEventArgs.eStatus.IndexingWholeError)
+					errors.Add(e);
+			};
+			a.Write("x.txt", "x");
+			Model.Instance.ApiProxy.SynchronizeNow();
+			Assert.Equal("default", errors.Take(new CancellationTokenSource(30000).Token).Target.Container.Name);
+		}
+
+		[Fact]
+		public void ANameThisSystemRefusesIsAConflictAndThePassGoesOn()
+		{
+			var a = TestClient.Fresh().LogIn();
+			// A path the server holds but that is too long under another client's deeper folder.
+			var deep = string.Join("/", Enumerable.Range(0, 19).Select(i => new string((char)('a' + i), 200)));
+			Directory.CreateDirectory(ServerFile(a, "default", deep));
+			File.WriteAllText(ServerFile(a, "default", "ok.txt"), "ok");
+			var b = a.Other(new string('b', 250) + "/" + new string('c', 250)).Use();
+			var conflicts = new List<ConflictEventArgs>();
+			Model.Instance.ConflictEvent += (s, e) => conflicts.Add(e);
+			b.LogIn();
+			Assert.Equal("ok", File.ReadAllText(Path.Combine(b.Folder, "ok.txt")));
+			Assert.Contains(conflicts, c => c.Kind == ConflictEventArgs.ConflictKind.TooLongName && deep.StartsWith(c.First.RelativePath));
+		}
+
+		[Fact]
+		public void ABackupWithAFailedUploadIsTriedAgain()
+		{
+			var a = TestClient.Fresh().LogIn();
+			var source = Directory.CreateDirectory(Path.Combine(a.Root, "letters")).FullName;
+			File.WriteAllText(Path.Combine(source, "l.txt"), "letter");
+			SetQuota(a, 1);
+			var backup = Model.Instance.PathController.CreateBackup(source, "Letters", BackupFrequency.Monthly, 0, BackupDeletedFilesHandling.Keep);
+			TestClient.WaitForPass(() => Model.Instance.QueueSynchronization(backup.File));
+			Assert.Null(backup.LastBackup);
+			SetQuota(a, 1000000);
+			TestClient.Synchronize();
+			Assert.Equal("letter", File.ReadAllText(ServerFile(a, backup.Name, "l.txt")));
+			Assert.NotNull(backup.LastBackup);
+		}
+
+		[Fact]
+		public void AChangeThatFailedToGoUpStaysUnsynchronized()
+		{
+			var a = TestClient.Fresh().LogIn();
+			var path = a.Write("f.txt", "1");
+			TestClient.Synchronize();
+			SetQuota(a, 1);
+			a.Write("f.txt", "changed");
+			var ipc = new CommonIPC();
+			Assert.True(SpinWait.SpinUntil(() => ipc.GetItemStatus(path).Status == SyncStatus.Unsynchronized, 10000));
+			TestClient.Synchronize();
+			Assert.Equal(SyncStatus.Unsynchronized, ipc.GetItemStatus(path).Status);
+		}
+
+		[Fact]
+		public void TransfersRunAtOnceWithinTheSharedSpeedLimit()
+		{
+			var a = TestClient.Fresh().LogIn();
+			GlobalOptions.Instance.NetworkSimultaneousConnections = 3;
+			GlobalOptions.Instance.UploadSpeedLimit = 40000;
+			for (int i = 0; i < 4; i++)
+				a.Write("f" + i + ".bin", new string('x', 20000));
+			int most = 0;
+			var started = DateTime.UtcNow;
+			var pass = System.Threading.Tasks.Task.Run(() => TestClient.Synchronize());
+			while (!pass.IsCompleted)
+				most = Math.Max(most, Directory.GetFiles(ServerFile(a, "default", ""), "*.uploading").Length);
+			pass.Wait();
+			Assert.Equal(3, most);
+			Assert.True(DateTime.UtcNow - started > TimeSpan.FromSeconds(1.8));
 		}
 	}
 }
