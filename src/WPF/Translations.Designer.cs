@@ -490,7 +490,7 @@ namespace Telmeria.Sysatia.Sync.WPF {
         }
         
         /// <summary>
-        ///   Recherche une chaîne localisée semblable à Impossible d'enregistrer vos paramètres..
+        ///   Recherche une chaîne localisée semblable à Impossible d'enregistrer vos paramètres : {0}.
         /// </summary>
         public static string SAVING_ERROR {
             get {

@@ -60,6 +60,7 @@ namespace Sysatia.Tests
 			TestClient.WaitForPass(() => Model.Instance.Login());
 			Assert.False(File.Exists(Path.Combine(a.Folder, "one.txt")));
 			Assert.Contains(Directory.GetFiles(Path.Combine(a.Root, "data", "Trash", "files")), f => f.EndsWith("one.txt"));
+			Assert.Contains("Path=" + Path.Combine(a.Folder, "one.txt"), File.ReadAllText(Path.Combine(a.Root, "data", "Trash", "info", "one.txt.trashinfo")));
 			Assert.True(File.Exists(ServerFile(a, "default", "two.txt")));
 		}
 
@@ -222,6 +223,11 @@ namespace Sysatia.Tests
 			work.Save();
 			a.Write("kept.txt", "k");
 			TestClient.Synchronize();
+			// A hub's folder inside another hub's is refused before anything changes.
+			var hub = Model.Instance.PathController.GetSynchronizedDirByName("default");
+			Assert.Throws<RootPathController.NestedSyncException>(() => hub.LocalPath = Path.Combine(work.LocalPath, "inner"));
+			Assert.Equal(RootPathController.NormalizedPath(a.Folder), hub.LocalPath);
+			Assert.NotNull(hub.GetFile("kept.txt"));
 			Directory.Delete(a.Folder, true);
 			TestClient.WaitForPass(() => Model.Instance.Login());
 			Assert.Equal("default", init.SyncPathMissingSynchronizedDirs.Single().Name);

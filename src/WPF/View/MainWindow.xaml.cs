@@ -68,7 +68,6 @@ namespace Telmeria.Sysatia.Sync.WPF.View
 			this.WindowState = WindowState.Minimized;
 
 			_mainWindowViewModel = new MainWindowViewModel(this);
-			DataContext = _mainWindowViewModel;
 
 			System.Drawing.Icon[] animationIcons = new[]
 			{

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
+using Microsoft.VisualBasic.FileIO;
 
 namespace Telmeria.Sysatia.Sync.Library.Interface.PlatformSpecific
 {
@@ -36,10 +38,15 @@ namespace Telmeria.Sysatia.Sync.Library.Interface.PlatformSpecific
 		}
 
 		/// <summary>
-		/// Moves a file or folder to the freedesktop trash of the user.
+		/// Moves a file or folder to the user's recycle bin: Windows' own, elsewhere the
+		/// freedesktop trash.
 		/// </summary>
 		public void MoveToRecycleBin(string path)
 		{
+			if (Environment.OSVersion.Platform == PlatformID.Win32NT) {
+				SendToWindowsRecycleBin(path);
+				return;
+			}
 			var dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
 			if (string.IsNullOrEmpty(dataHome))
 				dataHome = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share");
@@ -55,6 +62,18 @@ namespace Telmeria.Sysatia.Sync.Library.Interface.PlatformSpecific
 				Directory.Move(path, Path.Combine(trash, "files", name));
 			else
 				File.Move(path, Path.Combine(trash, "files", name));
+		}
+
+		/// <summary>
+		/// Apart, so that elsewhere the Windows-only call is never loaded.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		static void SendToWindowsRecycleBin(string path)
+		{
+			if (Directory.Exists(path))
+				Microsoft.VisualBasic.FileIO.FileSystem.DeleteDirectory(path, UIOption.OnlyErrorDialogs, RecycleOption.SendToRecycleBin);
+			else
+				Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(path, UIOption.OnlyErrorDialogs, RecycleOption.SendToRecycleBin);
 		}
 	}
 
