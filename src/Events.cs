@@ -48,8 +48,7 @@ namespace Telmeria.Sysatia.Sync
 		{
 			info,
 			warning,
-			error,
-			critical
+			error
 		}
 
 		public eWarnLevel WarnLevel { get; private set; }
@@ -80,14 +79,11 @@ namespace Telmeria.Sysatia.Sync
 
 		/// <summary>The item as it stands on the server.</summary>
 		public FrozenFile First { get; private set; }
-		/// <summary>The local copy kept beside it, when there is one.</summary>
-		public FrozenFile Second { get; private set; }
 		public ConflictKind Kind { get; private set; }
 
-		public ConflictEventArgs(FrozenFile first, FrozenFile second, ConflictKind kind)
+		public ConflictEventArgs(FrozenFile first, ConflictKind kind)
 		{
 			First = first;
-			Second = second;
 			Kind = kind;
 		}
 	}
@@ -97,7 +93,6 @@ namespace Telmeria.Sysatia.Sync
 		public enum eStatus
 		{
 			IndexingWholeStarted,
-			IndexingWholeDone,
 			IndexingWholeError,
 			Modified,
 			DiskSpaceNeeded,

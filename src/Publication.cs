@@ -34,7 +34,6 @@ namespace Telmeria.Sysatia.Sync.AI.Publication
 
 	public class PublishedItem
 	{
-		public FrozenFile Target { get; internal set; }
 		public string AbsolutePath { get; internal set; }
 		public string Url { get; internal set; }
 		public DateTime? EndDate { get; internal set; }
@@ -44,7 +43,7 @@ namespace Telmeria.Sysatia.Sync.AI.Publication
 namespace Telmeria.Sysatia.Sync
 {
 	/// <summary>
-	/// Public links to synchronized files.
+	/// Public links to synchronized files and folders.
 	/// </summary>
 	public class Publication
 	{
@@ -79,7 +78,7 @@ namespace Telmeria.Sysatia.Sync
 		}
 
 		/// <summary>
-		/// Publishes a synchronized file for the given number of days (0 for no end) and answers
+		/// Publishes a synchronized file or folder for the given number of days (0 for no end) and answers
 		/// its public link, or null when it could not be published; the outcome is raised as
 		/// PublicationEvent.
 		/// </summary>
@@ -113,7 +112,7 @@ namespace Telmeria.Sysatia.Sync
 		}
 
 		/// <summary>
-		/// The public link of a file, or null when it is not published.
+		/// The public link of an item, or null when it is not published.
 		/// </summary>
 		public string GetPublishUrl(string absolutePath)
 		{
@@ -136,8 +135,7 @@ namespace Telmeria.Sysatia.Sync
 					var container = Model.Instance.PathController.GetContainerByName(p.Container);
 					if (container == null || container.LocalPath == null)
 						continue;
-					var target = new FrozenFile(container.Freeze(), p.RelativePath, false);
-					result.Add(new PublishedItem { Target = target, AbsolutePath = target.LocalPath, Url = p.Url, EndDate = p.EndDate });
+					result.Add(new PublishedItem { AbsolutePath = RootPathController.Combine(container.LocalPath, p.RelativePath), Url = p.Url, EndDate = p.EndDate });
 				}
 				return result;
 			}

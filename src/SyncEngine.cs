@@ -240,7 +240,6 @@ namespace Telmeria.Sysatia.Sync
 			}
 			Watch(watched.Where(d => Directory.Exists(d.LocalPath)));
 			StateManager.IsIndexing = false;
-			OnStatus(new SynchonizationStatusEventArgs(SynchonizationStatusEventArgs.eStatus.IndexingWholeDone, null));
 			BeginWork();
 			try {
 				lock (StatusLock) {
@@ -599,7 +598,7 @@ namespace Telmeria.Sysatia.Sync
 				OnStatus(new SynchonizationStatusEventArgs(SynchonizationStatusEventArgs.eStatus.QuotaExceeded, target, ex.Message));
 			} catch (Exception ex) when (ex is PathTooLongException || ex is NotSupportedException || ex.GetType() == typeof(ArgumentException)) {
 				Log.Main.Warn("{0} of {1} refused: {2}", op.Kind, target.FullPath, ex.Message);
-				OnConflict(new ConflictEventArgs(target, null, ex is PathTooLongException ? ConflictEventArgs.ConflictKind.TooLongName
+				OnConflict(new ConflictEventArgs(target, ex is PathTooLongException ? ConflictEventArgs.ConflictKind.TooLongName
 					: op.RelativePath.Split('/').Any(n => n.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0) ? ConflictEventArgs.ConflictKind.IllegalCharacter
 					: ConflictEventArgs.ConflictKind.IllegalName));
 			} catch (IOException ex) when (ex.Data.Contains("BytesNeeded")) {
@@ -656,9 +655,7 @@ namespace Telmeria.Sysatia.Sync
 				var uploaded = Upload(session, container, copyRelativePath);
 				Record(container, copyRelativePath, false, uploaded);
 			}
-			var frozen = container.Freeze();
-			OnConflict(new ConflictEventArgs(new FrozenFile(frozen, op.RelativePath, op.Remote.Folder), new FrozenFile(frozen, copyRelativePath, op.Local.Folder),
-				ConflictEventArgs.ConflictKind.Content));
+			OnConflict(new ConflictEventArgs(new FrozenFile(container.Freeze(), op.RelativePath, op.Remote.Folder), ConflictEventArgs.ConflictKind.Content));
 		}
 	}
 }

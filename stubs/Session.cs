@@ -50,7 +50,10 @@ namespace Telmeria.WS
 
 		public string Email { get { return _account["Email"]; } }
 
-		public bool Activated { get { return _account["Activated"] == "True"; } }
+		/// <summary>
+		/// Read from the account's file each time: activating the account there takes effect at once.
+		/// </summary>
+		public bool Activated { get { return WebService.ReadProperties(Path.Combine(_folder, "account.txt"))["Activated"] == "True"; } }
 
 		/// <summary>
 		/// A file URL of the account's storage, the stand-in's web application.
@@ -270,22 +273,29 @@ namespace Telmeria.WS
 		}
 
 		/// <summary>
-		/// Copies the stored file to a public folder and answers the link that opens it.
+		/// Copies the stored file or folder to a public folder and answers the link that opens it.
 		/// </summary>
 		public RemotePublication Publish(string container, string relativePath, DateTime? endDate)
 		{
 			if (!Activated)
 				throw new WebServiceException(WebserviceStatus.AccountNotActivated, "The account is not activated.");
 			var source = FilePath(container, relativePath);
-			if (!File.Exists(source))
+			if (!File.Exists(source) && !Directory.Exists(source))
 				throw new WebServiceException(WebserviceStatus.NotFound, "No file " + relativePath);
 			var publications = ReadPublications();
 			if (publications.Any(p => p[0] == container && p[1] == relativePath))
 				throw new WebServiceException(WebserviceStatus.AlreadyExists, relativePath + " is already published.");
 			var entry = new[] { container, relativePath, Guid.NewGuid().ToString("N"), endDate == null ? "0" : endDate.Value.ToUniversalTime().Ticks.ToString() };
-			var folder = Path.Combine(_ws.Root, "public", entry[2]);
-			Directory.CreateDirectory(folder);
-			File.Copy(source, Path.Combine(folder, Path.GetFileName(relativePath)));
+			var copy = Path.Combine(_ws.Root, "public", entry[2], Path.GetFileName(relativePath));
+			Directory.CreateDirectory(Path.GetDirectoryName(copy));
+			if (File.Exists(source)) {
+				File.Copy(source, copy);
+			} else {
+				foreach (var folder in Directory.GetDirectories(source, "*", SearchOption.AllDirectories).Prepend(source))
+					Directory.CreateDirectory(copy + folder.Substring(source.Length));
+				foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+					File.Copy(file, copy + file.Substring(source.Length));
+			}
 			publications.Add(entry);
 			WritePublications(publications);
 			return ToPublication(entry);
@@ -319,8 +329,7 @@ namespace Telmeria.WS
 
 		public void ResendActivationMail()
 		{
-			_ws.SendMail(Email, "Activation de votre compte sysaTia",
-				Activated ? "Votre compte " + Email + " est activé." : "Votre compte " + Email + " attend son activation.");
+			_ws.SendMail(Email, "Activation de votre compte sysaTia", "Bonjour, " + WebService.ActivationText(Email, Activated, _folder));
 		}
 	}
 }

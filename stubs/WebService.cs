@@ -69,8 +69,7 @@ namespace Telmeria.WS
 
 		internal string AccountFolder(string mail)
 		{
-			using (var sha = SHA1.Create())
-			{
+			using (var sha = SHA1.Create()) {
 				var hash = sha.ComputeHash(Encoding.UTF8.GetBytes(mail.Trim().ToLowerInvariant()));
 				return Path.Combine(Root, "accounts", BitConverter.ToString(hash).Replace("-", ""));
 			}
@@ -121,9 +120,20 @@ namespace Telmeria.WS
 				{ "Email", mail.Trim() }, { "FirstName", firstName }, { "LastName", lastName },
 				{ "Salt", salt }, { "PasswordHash", Hash(password, salt) },
 				{ "Country", country == null ? "" : country.Name }, { "Culture", culture == null ? "" : culture.Name },
-				{ "Activated", "True" }, { "Quota", DEFAULT_QUOTA.ToString() },
+				{ "Activated", "False" }, { "Quota", DEFAULT_QUOTA.ToString() },
 			});
-			SendMail(mail, "Activation de votre compte sysaTia", "Bienvenue " + firstName + ", votre compte " + mail + " est activé.");
+			SendMail(mail, "Activation de votre compte sysaTia", "Bienvenue " + firstName + ", " + ActivationText(mail.Trim(), false, folder));
+		}
+
+		/// <summary>
+		/// What an activation mail says: on this stand-in an account is activated by setting the
+		/// Activated line of its file to True.
+		/// </summary>
+		internal static string ActivationText(string mail, bool activated, string folder)
+		{
+			return activated ? "votre compte " + mail + " est activé."
+				: "votre compte " + mail + " attend son activation. Sur ce serveur de remplacement, activez-le en remplaçant la ligne"
+					+ " Activated=False par Activated=True dans " + Path.Combine(folder, "account.txt") + ".";
 		}
 
 		/// <summary>
@@ -178,13 +188,12 @@ namespace Telmeria.WS
 
 		public string UpgradeUrl { get { return new Uri(Path.Combine(DataFolder, "upgrade.txt")).AbsoluteUri; } }
 
-		public string SendBugReport(string organizationUuid, IEnumerable<string> lines)
+		public void SendBugReport(string organizationUuid, IEnumerable<string> lines)
 		{
 			var folder = Path.Combine(Root, "bugreports");
 			Directory.CreateDirectory(folder);
 			var file = Path.Combine(folder, DateTime.UtcNow.ToString("yyyyMMddHHmmssfffffff") + ".txt");
 			File.WriteAllLines(file, new[] { "Organization: " + organizationUuid, "" }.Concat(lines));
-			return file;
 		}
 	}
 }

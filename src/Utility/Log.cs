@@ -59,7 +59,6 @@ namespace Telmeria.Utility
 		public void Info(string format, params object[] args) { Write(LogLevel.Information, format, args); }
 		public void Warn(string format, params object[] args) { Write(LogLevel.Warning, format, args); }
 		public void Error(string format, params object[] args) { Write(LogLevel.Error, format, args); }
-		public void Error(string message) { Write(LogLevel.Error, message, null); }
 	}
 
 	public class FileLogger : LogWriter

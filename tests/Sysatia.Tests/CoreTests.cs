@@ -12,19 +12,18 @@ namespace Sysatia.Tests
 	public class CoreTests
 	{
 		[Fact]
-		public void SettingsPersistAcrossRestartsAndByName()
+		public void SettingsPersistAcrossRestarts()
 		{
 			var client = TestClient.Fresh();
 			string changed = null;
 			GlobalOptions.Instance.PropertyChanged += (s, e) => changed = e.PropertyName;
 			GlobalOptions.Instance.UploadSpeedLimit = 2048;
 			Assert.Equal("UploadSpeedLimit", changed);
-			GlobalOptions.Instance.SetSettingValue("UseRecycleBin", "false");
+			GlobalOptions.Instance.UseRecycleBin = false;
 			GlobalOptions.Instance.ProxyPassword = GlobalOptions.ToSecureString("hunter2");
 			client.Use();
 			Assert.Equal(2048, GlobalOptions.Instance.UploadSpeedLimit);
 			Assert.False(GlobalOptions.Instance.UseRecycleBin);
-			Assert.Equal("2048", GlobalOptions.Instance.GetSettingValue("UploadSpeedLimit"));
 			Assert.Equal(7, GlobalOptions.Instance.ProxyPassword.Length);
 			Assert.DoesNotContain("hunter2", File.ReadAllText(Path.Combine(client.Conf, "settings.conf")));
 			GlobalOptions.Instance.LoadDefaultValues();
@@ -74,8 +73,6 @@ namespace Sysatia.Tests
 			Assert.True(Model.Instance.IsLogged);
 			Assert.Equal(StateManager.State.SynchonizationDone, Model.Instance.StateManager.CurrentState);
 			Assert.Equal(QuotaEventArgs.AccountType.Limited, Model.Instance.CurrentQuota.Account);
-			var e2 = Assert.Throws<WebServiceException>(() => client.CreateAccount());
-			Assert.Equal(WebserviceStatus.UserAlreadyExists, e2.Status);
 		}
 
 		[Fact]
@@ -95,22 +92,7 @@ namespace Sysatia.Tests
 		}
 
 		[Fact]
-		public void PasswordRecoveryMailsANewPassword()
-		{
-			var client = TestClient.Fresh();
-			client.CreateAccount();
-			var handler = (IAccountHandler)Model.Instance.AccountHandler;
-			handler.RecoverPasswordFromEmail(client.Mail);
-			var mail = Directory.GetFiles(Path.Combine(client.Server, "outbox")).Select(File.ReadAllText).Single(m => m.Contains("mot de passe :"));
-			var password = mail.Substring(mail.IndexOf("mot de passe : ") + 15).Trim();
-			Assert.False(Model.Instance.Login(new Identifiers(client.Mail, TestClient.PASSWORD)));
-			Model.Instance.NewLogin = true;
-			Assert.True(Model.Instance.Login(new Identifiers(client.Mail, password)));
-			Assert.Equal(WebserviceStatus.NotFound, Assert.Throws<WebServiceException>(() => handler.RecoverPasswordFromEmail("nobody@x.test")).Status);
-		}
-
-		[Fact]
-		public void ActivationMailAndGreetingReachTheUser()
+		public void GreetingReachesTheUser()
 		{
 			var client = TestClient.Fresh();
 			client.CreateAccount();
@@ -121,9 +103,6 @@ namespace Sysatia.Tests
 			client.LogIn();
 			Assert.Equal("Maintenance ce soir", greeting.Message);
 			Assert.True(greeting.IsCritical);
-			int mails = Directory.GetFiles(Path.Combine(client.Server, "outbox")).Length;
-			Model.Instance.CurrentAccount.ResendActicationEmail();
-			Assert.Equal(mails + 1, Directory.GetFiles(Path.Combine(client.Server, "outbox")).Length);
 		}
 
 		[Fact]

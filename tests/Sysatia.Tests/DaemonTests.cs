@@ -97,11 +97,18 @@ namespace Sysatia.Tests
 		public IDBusAccount Account { get { return Get<IDBusAccount>(DBusAccountIPC.OBJECT_PATH); } }
 
 		/// <summary>
-		/// An account on the daemon's server, made and activated as the README says.
+		/// An account on the daemon's server, made as the README says.
 		/// </summary>
 		public void CreateAccount()
 		{
 			new WebService(Server).CreateAccount(Mail, "Ada", "Lovelace", TestClient.PASSWORD, null, null);
+		}
+
+		/// <summary>
+		/// The README's activation step.
+		/// </summary>
+		public void Activate()
+		{
 			var account = Directory.GetFiles(Path.Combine(Server, "accounts"), "account.txt", SearchOption.AllDirectories).Single();
 			File.WriteAllText(account, File.ReadAllText(account).Replace("Activated=False", "Activated=True"));
 		}
@@ -109,9 +116,11 @@ namespace Sysatia.Tests
 		/// <summary>
 		/// Logs in through the bus with the hub in the user's folder, and waits for the first pass.
 		/// </summary>
-		public Daemon LogIn()
+		public Daemon LogIn(bool activated = true)
 		{
 			CreateAccount();
+			if (activated)
+				Activate();
 			WaitForPass(() => General.Login(Mail, TestClient.PASSWORD, Folder));
 			return this;
 		}
@@ -285,13 +294,21 @@ namespace Sysatia.Tests
 		[Fact]
 		public void PublishGivesAUrlAndAListedPublication()
 		{
-			using (var d = new Daemon().LogIn()) {
+			using (var d = new Daemon().LogIn(false)) {
 				var path = d.Write("report.txt", "public");
+				var folder = Path.GetDirectoryName(d.Write("docs/d.txt", "d"));
 				d.WaitForPass(() => d.Account.SynchronizeNow());
+				Assert.Contains("AccountNotActivated", Assert.ThrowsAny<Exception>(() => d.Account.Publish(path)).Message);
+				d.Activate();
 				d.Account.Publish(path);
 				Assert.Equal("public", File.ReadAllText(new Uri(d.Account.GetPublishUrl(path)).LocalPath));
 				d.Account.Unpublish(path);
 				Assert.Equal("", d.Account.GetPublishUrl(path));
+				d.Account.Publish(folder);
+				var copy = new Uri(d.Account.GetPublishUrl(folder)).LocalPath;
+				Assert.Equal("d", File.ReadAllText(Path.Combine(copy, "d.txt")));
+				d.Account.Unpublish(folder);
+				Assert.False(Directory.Exists(copy));
 				d.Account.PublishWithDuration(path, 2);
 				var published = d.Account.PublishedFiles.Single();
 				Assert.Equal(path, published.AbsolutePath);

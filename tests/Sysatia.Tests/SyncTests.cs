@@ -88,8 +88,9 @@ namespace Sysatia.Tests
 			Assert.All(typeof(SynchronizationStatus).GetFields(), f => Assert.Equal(0L, Convert.ToInt64(f.GetValue(Model.Instance.ApiProxy.GetSynchronizationStatus()))));
 			Assert.Equal("plan.txt", conflict.First.RelativePath);
 			Assert.Equal("from b", File.ReadAllText(Path.Combine(a.Folder, "plan.txt")));
-			Assert.Equal("from a, longer", File.ReadAllText(conflict.Second.LocalPath));
-			Assert.True(File.Exists(ServerFile(a, "default", conflict.Second.RelativePath)));
+			var copy = Directory.GetFiles(a.Folder, "plan (conflit *).txt").Single();
+			Assert.Equal("from a, longer", File.ReadAllText(copy));
+			Assert.True(File.Exists(ServerFile(a, "default", Path.GetFileName(copy))));
 		}
 
 		[Fact]
@@ -136,7 +137,8 @@ namespace Sysatia.Tests
 			var target = Path.Combine(a.Root, "restore");
 			await Model.Instance.DownloadBackup(backup, target);
 			Assert.Equal("v4", File.ReadAllText(Path.Combine(target, "2024", "cat.txt")));
-			Assert.True((await backup.GetStatistics(CancellationToken.None)).BytesUsed >= 6);
+			// v4, and the two old versions kept.
+			Assert.Equal(6, (await backup.GetStatistics(CancellationToken.None)).BytesUsed);
 
 			Model.Instance.DeleteBackup(backup);
 			Assert.Empty(Model.Instance.PathController.Backups);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Telmeria.Sysatia.Sync;
 using Telmeria.WS;
@@ -60,9 +61,14 @@ namespace Sysatia.Tests
 			return this;
 		}
 
+		/// <summary>
+		/// An account made and activated as the README says.
+		/// </summary>
 		public void CreateAccount()
 		{
 			((IAccountHandler)Model.Instance.AccountHandler).CreateAccount(Mail, "Ada", "Lovelace", PASSWORD, null, null);
+			var account = Directory.GetFiles(Path.Combine(Server, "accounts"), "account.txt", SearchOption.AllDirectories).Single();
+			File.WriteAllText(account, File.ReadAllText(account).Replace("Activated=False", "Activated=True"));
 		}
 
 		/// <summary>

@@ -61,10 +61,10 @@ namespace Telmeria.Sysatia.Sync.Linux.CLI
 			model.WarnEvent += (s, e) => AddMessage((CoreMessage.eLevel)Enum.Parse(typeof(CoreMessage.eLevel), e.WarnLevel.ToString(), true),
 				string.IsNullOrEmpty(e.Title) ? e.Message : e.Title + ": " + e.Message, null);
 			model.ConflictEvent += (s, e) => AddMessage(CoreMessage.eLevel.Warning,
-				string.Format("Conflict ({0}) between {1} and {2}", e.Kind, e.First?.LocalPath, e.Second?.LocalPath), e.First?.LocalPath);
+				string.Format("Conflict ({0}) on {1}", e.Kind, e.First?.LocalPath), e.First?.LocalPath);
 			model.SynchronizationStatusEvent += (s, e) => {
 				// The start and end of a pass are told by StateChanged.
-				if (e.Status == SynchonizationStatusEventArgs.eStatus.IndexingWholeStarted || e.Status == SynchonizationStatusEventArgs.eStatus.IndexingWholeDone)
+				if (e.Status == SynchonizationStatusEventArgs.eStatus.IndexingWholeStarted)
 					return;
 				var level = CoreMessage.eLevel.Info;
 				if (e.Status == SynchonizationStatusEventArgs.eStatus.IndexingWholeError)
