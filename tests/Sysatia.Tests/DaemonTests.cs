@@ -356,7 +356,10 @@ namespace Sysatia.Tests
 				properties.Set(BACKUP, "VersionsKept", 5);
 				Assert.Equal("Weekly", properties.Get(BACKUP, "Frequency"));
 				Assert.Equal(5, properties.GetAll(BACKUP)["VersionsKept"]);
-				Assert.Equal("Frequency", changed.Take(new CancellationTokenSource(10000).Token));
+				// The backup's first pass may signal its own changes before.
+				var timeout = new CancellationTokenSource(10000).Token;
+				while (changed.Take(timeout) != "Frequency") {
+				}
 			}
 		}
 
