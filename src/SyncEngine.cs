@@ -456,25 +456,26 @@ namespace Telmeria.Sysatia.Sync
 		/// </summary>
 		Stream Transfer(Stream source, bool upload, long size, Op op)
 		{
-			bool planned = op != null;
-			op = op ?? new Op();
-			if (!planned) {
+			if (op == null) {
 				BeginWork();
 				lock (StatusLock)
 					Status.Add(upload, 1, size, 0, 0);
 			}
+			long moved = 0;
 			return new ThrottledStream(source, upload ? _uploadThrottle : _downloadThrottle,
 				Limit(upload ? GlobalOptions.Instance.UploadSpeedLimit : GlobalOptions.Instance.DownloadSpeedLimit), n => {
 					(upload ? UploadMeter : DownloadMeter).Add(n);
 					lock (StatusLock) {
-						op.Moved += n;
+						moved += n;
+						if (op != null)
+							op.Moved = moved;
 						Status.Add(upload, 0, 0, 0, n);
 					}
 				}, () => {
-					if (planned)
+					if (op != null)
 						return;
 					lock (StatusLock)
-						Status.Add(upload, 0, op.Moved - size, 1, 0);
+						Status.Add(upload, 0, moved - size, 1, 0);
 					EndWork();
 				});
 		}
