@@ -75,12 +75,12 @@ namespace Telmeria.Sysatia.Sync.WPF.ViewModel
         }
 
         /// <summary>
-        /// Connect is enabled only while the model reports a logged-in session; the handler itself
+        /// Connect is enabled only while the model reports no logged-in session; the handler itself
         /// does nothing.
         /// </summary>
         private bool CanConnect()
         {
-            return Model.Instance.IsLogged;
+            return !Model.Instance.IsLogged;
         }
 
         private void Disconnect(Identifiers identifiers)
@@ -89,12 +89,12 @@ namespace Telmeria.Sysatia.Sync.WPF.ViewModel
         }
 
         /// <summary>
-        /// Disconnect is enabled only while the model reports no logged-in session, the inverse of
+        /// Disconnect is enabled only while the model reports a logged-in session, the inverse of
         /// CanConnect.
         /// </summary>
         private bool CanDisconnect()
         {
-            return !Model.Instance.IsLogged;
+            return Model.Instance.IsLogged;
         }
 
         public bool IsRunning
