@@ -677,9 +677,9 @@ namespace Telmeria.Sysatia.Sync.WPF.ViewModel.HowTo
                 // The account is created before logging in; if creation throws, no login is
                 // attempted.
                 _ws.CreateAccount(_mail, _firstName, _lastName, box.Password.Password, Country, CultureInfo.CurrentCulture);
-                // The result is ignored: a failed login still moves on to the created screen, with
-                // the error label set by _doLogin.
-                _doLogin(_mail, box.Password.Password);
+                // A failed login stays on this screen, with the error label set by _doLogin.
+                if (!_doLogin(_mail, box.Password.Password))
+                    return;
 
                 _userControlStack.Push(_currentUserControl);
 
@@ -833,13 +833,13 @@ namespace Telmeria.Sysatia.Sync.WPF.ViewModel.HowTo
 
 				ErrorVisibility = Visibility.Hidden;
 
-				// Runs on the UI synchronization context, so the manifest fetch runs on the UI
-				// thread; the slideshow step receives this task.
-				_prefetchSlideshowTask = Task.Factory.StartNew(delegate
+				// Runs on the thread pool, so the manifest and its images are fetched away from the
+				// UI thread; the slideshow step receives this task.
+				_prefetchSlideshowTask = Task.Factory.StartNew<IEnumerable<PrefetchedImage>>(delegate
 				                                               	{
 				                                               		var manifest = SlideshowManifest.Fetch(_ws.GetSlideshowUrl(CultureInfo.CurrentCulture));
-				                                               		return manifest.Images.Select(i => new PrefetchedImage(i));
-				                                               	}, CancellationToken.None, TaskCreationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());
+				                                               		return manifest.Images.Select(i => new PrefetchedImage(i)).ToList();
+				                                               	}, CancellationToken.None, TaskCreationOptions.None, TaskScheduler.Default);
 
 				return true;
 			}
