@@ -1,5 +1,7 @@
+using System;
 using System.Windows.Input;
 using Telmeria.Sysatia.Sync.ViewModel;
+using Telmeria.Utility;
 
 namespace Telmeria.Sysatia.Sync.WPF.ViewModel.Howto
 {
@@ -47,8 +49,16 @@ namespace Telmeria.Sysatia.Sync.WPF.ViewModel.Howto
             var t = new System.Threading.Thread(() =>
             {
                 // Message is assigned from the worker thread. An exception thrown by the delegate
-                // is not caught here.
-                Message = a();
+                // is logged and its message shown in place of the text.
+                try
+                {
+                    Message = a();
+                }
+                catch (Exception e)
+                {
+                    Log.Main.Error("Can't fetch the agreements : " + e);
+                    Message = string.Format(Translations.CONNECTION_ERROR_MSG, e.Message);
+                }
             });
             t.Start();
         }
