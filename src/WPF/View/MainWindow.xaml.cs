@@ -29,6 +29,7 @@ namespace Telmeria.Sysatia.Sync.WPF.View
 		private MainWindowViewModel _mainWindowViewModel;
 		private System.Timers.Timer _progressTimer;
 		private EventHandler _balloonClickedHandler;
+		private EventHandler _connectionRequestedHandler;
 
 		public MainWindow()
 		: base()
@@ -54,6 +55,9 @@ namespace Telmeria.Sysatia.Sync.WPF.View
 			Model.Instance.SynchronizationStatusEvent -= Model_SynchonizationStatusEvent;
 			Model.Instance.InitializationDoneEvent -= Model_InitializationDoneEvent;
 			Model.Instance.GreetingEvent -= Instance_GreetingEvent;
+			Model.Instance.StateManager.StateChangedEvent -= StateManager_StateChangedEvent;
+			Model.Instance.ConnectionRequested -= _connectionRequestedHandler;
+			Model.Instance.Publication.PublicationEvent -= Publication_PublicationEvent;
 			Closing -= MainWindow_Closed;
 			_animatedIcon.Dispose();
 			_progressTimer.Dispose();
@@ -122,8 +126,9 @@ namespace Telmeria.Sysatia.Sync.WPF.View
 			// Subscribed after login starts so closing turns into hiding from here on.
 			Closing += MainWindow_Closed;
 
-			// This lambda and the StateChangedEvent subscription are not removed in Dispose.
-			Model.Instance.ConnectionRequested += (s, _e) => menu.SpawnConnectionWindow();
+			// Kept in a field so that Dispose can remove it.
+			_connectionRequestedHandler = (s, _e) => menu.SpawnConnectionWindow();
+			Model.Instance.ConnectionRequested += _connectionRequestedHandler;
 			ShellExtensionIPC.StartServer();
 		}
 
@@ -192,7 +197,8 @@ namespace Telmeria.Sysatia.Sync.WPF.View
 		private void Model_InitializationDoneEvent(object sender, InitializationDoneEventArgs e)
 		{
 			// Subscribed here so publication balloons only start once the model has initialised; a
-			// second InitializationDoneEvent would subscribe again and duplicate balloons.
+			// second InitializationDoneEvent (a later login) replaces the subscription.
+			Model.Instance.Publication.PublicationEvent -= Publication_PublicationEvent;
 			Model.Instance.Publication.PublicationEvent += Publication_PublicationEvent;
 
 			var kind = WindowsForms.ToolTipIcon.Info;
@@ -294,8 +300,13 @@ namespace Telmeria.Sysatia.Sync.WPF.View
 				break;
 			}
 
-			// Calls the icon directly, bypassing ShowBalloonTip, so it ignores DisplayBalloons and
-			// leaves any previous click action attached.
+			// Calls the icon directly, bypassing ShowBalloonTip, so it ignores DisplayBalloons; a
+			// previous click action is detached, since a click on this balloon has none.
+			if (_balloonClickedHandler != null)
+			{
+				_animatedIcon.Icon.BalloonTipClicked -= _balloonClickedHandler;
+				_balloonClickedHandler = null;
+			}
 			_animatedIcon.Icon.ShowBalloonTip(15000,
 			                                  Translations.CONFLICT_DETECTED,
 			                                  String.Format(friendlyConflict, fileName),
