@@ -30,7 +30,7 @@ namespace Telmeria.Sysatia.Sync.WPF.ViewModel
             // "Photos (2)", then "Photos (3)".
             for (int i = 2; !Model.Instance.PathController.IsSynchronizationNameValid(this.SyncName, out tmp); ++i)
             {
-                this.SyncName = string.Format("{0} ({1})", Path.GetFileName(syncPath), i);
+                this.SyncName = string.Format("{0} ({1})", Path.GetFileName(RootPathController.NormalizedPath(syncPath)), i);
             }
         }
 
