@@ -51,7 +51,7 @@ namespace Telmeria.Sysatia.Sync.Linux.CLI
 		/// Looked up on each access; the cast throws if the name now refers to a non-backup
 		/// container.
 		/// </summary>
-		Telmeria.Sysatia.Sync.BackupDir Handle 
+		BackupDir Handle 
 		{ 
 			get 
 			{ 
@@ -59,7 +59,7 @@ namespace Telmeria.Sysatia.Sync.Linux.CLI
 			}
 		}
 
-		Telmeria.Sysatia.Sync.BackupDir GetOwnedHandle()
+		BackupDir GetOwnedHandle()
 		{
 			var handle = Handle;
 			if(!handle.Owned)

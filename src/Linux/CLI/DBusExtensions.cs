@@ -19,13 +19,13 @@ namespace Telmeria.Sysatia.Sync.Linux.CLI
 			return new DBusRegistration(bus, path);
 		}
 
-		public static IEnumerable<string> GetChildNodes(this Bus bus, string bus_name, ObjectPath parentPath)
+		public static IEnumerable<string> GetChildNodes(this Bus bus, string busName, ObjectPath parentPath)
 		{
-			var introspect = bus.GetObject<Introspectable>(bus_name, parentPath);
-			var file = XDocument.Parse(introspect.Introspect());
+			var introspect = bus.GetObject<Introspectable>(busName, parentPath);
+			var doc = XDocument.Parse(introspect.Introspect());
     		// Descendants also returns the root node; its name attribute, if present, would be
     		// joined to the parent path as well.
-    		return file.Descendants(XName.Get("node"))
+    		return doc.Descendants(XName.Get("node"))
     			.Select(n => n.Attribute(XName.Get("name")))
     			.Where(a => a != null)
     			.Select(a => parentPath + "/" + a.Value);
@@ -41,10 +41,10 @@ namespace Telmeria.Sysatia.Sync.Linux.CLI
 
 		bool _disposed;
 
-		public DBusRegistration(Bus bus, ObjectPath Path)
+		public DBusRegistration(Bus bus, ObjectPath path)
 		{
 			this.Bus = bus;
-			this.Path = Path;
+			this.Path = path;
 			_disposed = false;
 		}
 

@@ -34,7 +34,7 @@ namespace Telmeria.Sysatia.Sync.Linux.CLI
             for (int i = 0; i < ifces.Length; ++i)
             {
                 // determine DBusInterface by attribute
-                object[] attrs = (ifces [i]).GetCustomAttributes(typeof(DBus.InterfaceAttribute), false);
+                object[] attrs = ifces [i].GetCustomAttributes(typeof(DBus.InterfaceAttribute), false);
                 // Only interfaces marked with the DBus Interface attribute are served; plain .NET
                 // interfaces are skipped.
                 if (attrs.Length > 0)
@@ -78,7 +78,7 @@ namespace Telmeria.Sysatia.Sync.Linux.CLI
 
             // Looks the property up on the object's concrete type, so any public property of that
             // type can be reached, not only those on the named interface.
-            PropertyInfo propInfo = _ifaces[iface].GetType().GetProperty(propname);
+            PropertyInfo propInfo = subject.GetType().GetProperty(propname);
             if (propInfo == null)
                 throw new ArgumentException("No such property", "propname");
 

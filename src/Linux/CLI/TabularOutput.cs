@@ -12,14 +12,14 @@ namespace Telmeria.Sysatia.Sync.Linux.CLI
 	public class TabularOutput
 	{
 		string[]				    Headers;
-		int [] 				        Lenghts;
+		int [] 				        Widths;
 		List< string[] >	        Values;
 
 		public TabularOutput(params string[] headers)
 		{
 			Headers = headers;
 			// Widths start at the header lengths and only grow as rows are added.
-			Lenghts = Headers.Select(h => h.Length).ToArray();
+			Widths = Headers.Select(h => h.Length).ToArray();
 			Values = new List<string[]>();
 		}
 
@@ -31,7 +31,7 @@ namespace Telmeria.Sysatia.Sync.Linux.CLI
 			var stringValues = row.Select( cell => cell.ToString() ).ToArray();
 			Values.Add(stringValues);
 			for(int i = 0; i < stringValues.Length; i++)
-				Lenghts[i] = Math.Max(stringValues[i].Length, Lenghts[i]);
+				Widths[i] = Math.Max(stringValues[i].Length, Widths[i]);
 			return this;
 		}
 
@@ -46,8 +46,8 @@ namespace Telmeria.Sysatia.Sync.Linux.CLI
 		{
 			// For widths 4 and 7 the format is "{0,4}  {1,7}"; positive alignment right-aligns
 			// each cell.
-			string format = string.Join("  ", Enumerable.Range(0, this.Lenghts.Length)
-				.Zip(this.Lenghts, (i, len) => "{" + i + "," + len + "}"));
+			string format = string.Join("  ", Enumerable.Range(0, this.Widths.Length)
+				.Zip(this.Widths, (i, len) => "{" + i + "," + len + "}"));
 			writer.WriteLine(string.Format(format, Headers));
 			foreach(var row in Values)
 				writer.WriteLine(format, row);
