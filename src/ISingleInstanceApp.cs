@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using System.Runtime.Remoting.Channels;
-using System.Runtime.Remoting.Channels.Ipc;
-using IpcChannel = System.Runtime.Remoting.Channels.Ipc.IpcChannel;
 
 namespace Telmeria.Sysatia.Sync
 {

@@ -111,7 +111,7 @@ namespace Telmeria.Sysatia.Sync
 			get { return _session.Email; }
 		}
 
-		public void ResendActicationEmail()
+		public void ResendActivationEmail()
 		{
 			_session.ResendActivationMail();
 		}

@@ -1,8 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 
 namespace Telmeria.Sysatia.Sync
 {
@@ -12,11 +10,11 @@ namespace Telmeria.Sysatia.Sync
 		/// The view model argument is not used; the preferences view model is built from this
 		/// window.
 		/// </summary>
-		public PreferencesV2(WPF.ViewModel.MainWindowViewModel mainWindowsVM)
+		public PreferencesV2(WPF.ViewModel.MainWindowViewModel mainWindowVM)
 		{
 			this.DataContext = new WPF.ViewModel.Preferences.PreferencesViewModel(this);
-			this.Initialized += new EventHandler(PreferencesV2_Initialized);
-			this.Closed += new EventHandler(PreferencesV2_Closed);
+			this.Initialized += PreferencesV2_Initialized;
+			this.Closed += PreferencesV2_Closed;
 			InitializeComponent();
 		}
 

@@ -97,7 +97,7 @@ namespace Telmeria.Sysatia.Sync
 			get { return Containers.OfType<BackupDir>(); }
 		}
 
-		public bool HasMultipleContaniers
+		public bool HasMultipleContainers
 		{
 			get { return Containers.Count > 1; }
 		}

@@ -75,7 +75,7 @@ namespace Telmeria.Sysatia.Sync
 		/// </summary>
 		public void DownloadOlderVersion(long versionId)
 		{
-			var descriptor = _common.GetOlderVersioDescriptor(versionId);
+			var descriptor = _common.GetOlderVersionDescriptor(versionId);
 			if (descriptor == null)
 				throw new ArgumentException("Unknown version " + versionId, "versionId");
 			var current = descriptor.Item1;

@@ -10,7 +10,6 @@ namespace Telmeria.Sysatia.Sync.IPC
 
 		static IPCConstants ()
 		{
-			SHELLEXT_OBJECT_NAME = "ShellExtensionIPC";
 			// The user name keeps the port distinct for each local user.
 			PORT_NAME = "Telmeria.Sysatia.Sync.IPC:" + Environment.UserName;
 			SHELLEXT_URL = "ipc://" + PORT_NAME + "/" + SHELLEXT_OBJECT_NAME;

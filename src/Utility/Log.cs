@@ -39,7 +39,7 @@ namespace Telmeria.Utility
 		void Write(LogLevel level, string format, object[] args)
 		{
 			if (!PrintExceptionTrace && args != null)
-				args = args.Select(a => a is Exception ? (object)((Exception)a).Message : a).ToArray();
+				args = args.Select(a => a is Exception ? ((Exception)a).Message : a).ToArray();
 			string message = args == null || args.Length == 0 ? format : string.Format(format, args);
 			string line = string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} [{1}] {2}", DateTime.Now, level, message);
 			Tuple<LogLevel, LogWriter>[] writers;

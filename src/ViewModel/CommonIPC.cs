@@ -66,9 +66,7 @@ namespace Telmeria.Sysatia.Sync.ViewModel
 							status = SyncStatus.NoStatus;
 							break ;
 						}
-						// Inside the Sync case the kind test is always true; only the user filter
-						// decides here.
-						if ( dir.Kind == ContainerKind.Sync && ((SynchronizedDir)dir).UserFilters.IsMatch( frozenFile.RelativePath ) ) {
+						if ( syncDir.UserFilters.IsMatch( frozenFile.RelativePath ) ) {
 							status = SyncStatus.NoStatus;
 							break ;
 						}
@@ -129,7 +127,7 @@ namespace Telmeria.Sysatia.Sync.ViewModel
 		}
 
 		/// <summary>
-		/// Ids returned are indexes into a list kept for GetOlderVersioDescriptor; every call
+		/// Ids returned are indexes into a list kept for GetOlderVersionDescriptor; every call
 		/// replaces that list, so ids from an earlier call may point to other versions.
 		/// </summary>
 		public Tuple< long, DateTime >[] GetOlderVersions( string absolutePath )
@@ -153,7 +151,7 @@ namespace Telmeria.Sysatia.Sync.ViewModel
 			return new Tuple< long, DateTime >[]{};
 		}
 
-		public Tuple< FrozenFile, FrozenFile > GetOlderVersioDescriptor( long id )
+		public Tuple< FrozenFile, FrozenFile > GetOlderVersionDescriptor( long id )
 		{
 			// Negative ids are not rejected here; only ids at or beyond the count are.
 			if ( _lastOlderVersions != null && id < _lastOlderVersions.Count ) {

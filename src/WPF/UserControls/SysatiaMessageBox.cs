@@ -21,15 +21,15 @@ namespace Telmeria.Sysatia.Sync.WPF.UserControls
         /// The position of each label in the array is its ButtonRole. Index 1 is Cancel, so it also
         /// answers the Escape key.
         /// </summary>
-        public SysatiaMessageBox(string message, params string[] buttonLebels)
+        public SysatiaMessageBox(string message, params string[] buttonLabels)
         {
             //Don't display the close button
             ShowDecoration = false;
             _message = message;
-            _buttons = new Button[buttonLebels.Length];
-            for (int i = 0; i < buttonLebels.Length; ++i)
+            _buttons = new Button[buttonLabels.Length];
+            for (int i = 0; i < buttonLabels.Length; ++i)
             {
-                var btn = new Button() { Content = buttonLebels[i], IsCancel = (i == 1) };
+                var btn = new Button() { Content = buttonLabels[i], IsCancel = (i == 1) };
                 btn.Click += this.btn_Click;
                 _buttons[i] = btn;
             }

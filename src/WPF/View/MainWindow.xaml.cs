@@ -35,7 +35,7 @@ namespace Telmeria.Sysatia.Sync.WPF.View
 		: base()
 		{
 			_balloonClickedHandler = null;
-			this.Initialized += new EventHandler(MainWindow_Initialized);
+			this.Initialized += MainWindow_Initialized;
 			InitializeComponent();
 		}
 
@@ -47,18 +47,18 @@ namespace Telmeria.Sysatia.Sync.WPF.View
 		{
 			// Removing a freshly created delegate works because delegate equality compares target
 			// and method, not instance.
-			_animatedIcon.Icon.BalloonTipClicked -= new EventHandler(Icon_BalloonTipClicked);
+			_animatedIcon.Icon.BalloonTipClicked -= Icon_BalloonTipClicked;
 			_animatedIcon.Icon.MouseClick -= new WindowsForms.MouseEventHandler(Systray_MouseClick);
 			_animatedIcon.Icon.MouseDoubleClick -= new WindowsForms.MouseEventHandler(Systray_MouseClick);
 			Model.Instance.WarnEvent -= Model_WarnEvent;
 			Model.Instance.ConflictEvent -= Model_ConflictEvent;
-			Model.Instance.SynchronizationStatusEvent -= Model_SynchonizationStatusEvent;
+			Model.Instance.SynchronizationStatusEvent -= Model_SynchronizationStatusEvent;
 			Model.Instance.InitializationDoneEvent -= Model_InitializationDoneEvent;
 			Model.Instance.GreetingEvent -= Instance_GreetingEvent;
 			Model.Instance.StateManager.StateChangedEvent -= StateManager_StateChangedEvent;
 			Model.Instance.ConnectionRequested -= _connectionRequestedHandler;
 			Model.Instance.Publication.PublicationEvent -= Publication_PublicationEvent;
-			Closing -= MainWindow_Closed;
+			Closing -= MainWindow_Closing;
 			_animatedIcon.Dispose();
 			_progressTimer.Dispose();
 		}
@@ -86,7 +86,7 @@ namespace Telmeria.Sysatia.Sync.WPF.View
 			{
 				TemporaryIcon = Properties.Resources.hbc_systr_ncntd,
 			};
-			_animatedIcon.Icon.BalloonTipClicked += new EventHandler(Icon_BalloonTipClicked);
+			_animatedIcon.Icon.BalloonTipClicked += Icon_BalloonTipClicked;
 
 			var menu = new SystrayContextMenu(_mainWindowViewModel);
 			_animatedIcon.Icon.ContextMenu = menu;
@@ -106,7 +106,7 @@ namespace Telmeria.Sysatia.Sync.WPF.View
 
 			Model.Instance.WarnEvent += Model_WarnEvent;
 			Model.Instance.ConflictEvent += Model_ConflictEvent;
-			Model.Instance.SynchronizationStatusEvent += Model_SynchonizationStatusEvent;
+			Model.Instance.SynchronizationStatusEvent += Model_SynchronizationStatusEvent;
 			Model.Instance.InitializationDoneEvent += Model_InitializationDoneEvent;
 			Model.Instance.GreetingEvent += Instance_GreetingEvent;
 			Model.Instance.StateManager.StateChangedEvent += StateManager_StateChangedEvent;
@@ -124,7 +124,7 @@ namespace Telmeria.Sysatia.Sync.WPF.View
 			}
 
 			// Subscribed after login starts so closing turns into hiding from here on.
-			Closing += MainWindow_Closed;
+			Closing += MainWindow_Closing;
 
 			// Kept in a field so that Dispose can remove it.
 			_connectionRequestedHandler = (s, _e) => menu.SpawnConnectionWindow();
@@ -257,7 +257,7 @@ namespace Telmeria.Sysatia.Sync.WPF.View
 				break;
 			case PublicationEventKind.AccountNotActivated:
 				icon = WindowsForms.ToolTipIcon.Warning;
-				message = string.Format(Translations.ACCOUNT_NOT_ACTIVATED);
+				message = Translations.ACCOUNT_NOT_ACTIVATED;
 				action = ResendActivationMail_Clicked;
 				break;
 			case PublicationEventKind.Error:
@@ -324,7 +324,7 @@ namespace Telmeria.Sysatia.Sync.WPF.View
 		/// Cancelling keeps the window object alive, since the tray relies on it for the whole
 		/// session.
 		/// </summary>
-		private void MainWindow_Closed(object sender, CancelEventArgs e)
+		private void MainWindow_Closing(object sender, CancelEventArgs e)
 		{
 			HideWindow();
 			e.Cancel = true;
@@ -361,7 +361,7 @@ namespace Telmeria.Sysatia.Sync.WPF.View
 		{
 			try
 			{
-				Model.Instance.CurrentAccount.ResendActicationEmail();
+				Model.Instance.CurrentAccount.ResendActivationEmail();
 				MessageBox.Show(Translations.ACTIVATION_MAIL_RESENT, Translations.APP_NAME, MessageBoxButton.OK, MessageBoxImage.Information);
 			}
 			catch (Exception ex)
@@ -417,7 +417,7 @@ namespace Telmeria.Sysatia.Sync.WPF.View
 			_animatedIcon.Icon.ShowBalloonTip(displayDelay, title, message, icon);
 		}
 
-		private void Model_SynchonizationStatusEvent(object sender, SynchonizationStatusEventArgs e)
+		private void Model_SynchronizationStatusEvent(object sender, SynchonizationStatusEventArgs e)
 		{
 			switch (e.Status) {
 			case SynchonizationStatusEventArgs.eStatus.IndexingWholeStarted:
@@ -436,7 +436,7 @@ namespace Telmeria.Sysatia.Sync.WPF.View
 
 					string path = e.Target.LocalPath;
 					// BEWARE syncDir Can be an absolute path
-					string first = new DirectoryInfo(e.Target.Container.LocalPath.TrimEnd('/')).FullName;
+					string syncDir = new DirectoryInfo(e.Target.Container.LocalPath.TrimEnd('/')).FullName;
 
 					// Notifies each parent directory up to the container root; stops at the
 					// filesystem root if the container is never matched.
@@ -449,7 +449,7 @@ namespace Telmeria.Sysatia.Sync.WPF.View
 						}
 						path = path.TrimEnd('/');
 						ShellIntegration.NotifyDirectory(path);
-					} while (path != first);
+					} while (path != syncDir);
 				}
 				catch (UnauthorizedAccessException) { }
 				catch (SecurityException) { }

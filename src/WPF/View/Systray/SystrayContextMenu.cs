@@ -137,10 +137,10 @@ namespace Telmeria.Sysatia.Sync.WPF.View.Systray
                     return;
                 if (_howToWindow == null)
                 {
-                    // Closing clears the field through WinClosed, so the next call builds a fresh
+                    // Closing clears the field through HowToWindow_Closing, so the next call builds a fresh
                     // window instead of showing a closed one.
                     _howToWindow = new HowToWindow();
-                    _howToWindow.Closing += WinClosed;
+                    _howToWindow.Closing += HowToWindow_Closing;
                 }
 
                 _howToWindow.Show();
@@ -229,7 +229,7 @@ namespace Telmeria.Sysatia.Sync.WPF.View.Systray
             _offlineMode.Text = Model.Instance.StateManager.IsPaused ? Translations.ACTION_RESUME_SYNC : Translations.ACTION_STOP_SYNC;
         }
 
-        void WinClosed(object sender, EventArgs e)
+        void HowToWindow_Closing(object sender, EventArgs e)
         {
             _howToWindow = null;
         }

@@ -594,13 +594,13 @@ namespace Telmeria.Sysatia.Sync.WPF.ViewModel.HowTo
 		{
             // Major version below 6 selects My Documents, otherwise My Videos, as the parent of
             // the default sync folder.
-            var os = Environment.OSVersion.Version.Major < 6 ? Environment.SpecialFolder.MyDocuments : Environment.SpecialFolder.MyVideos;
+            var parentFolder = Environment.OSVersion.Version.Major < 6 ? Environment.SpecialFolder.MyDocuments : Environment.SpecialFolder.MyVideos;
 			_userControlStack = new Stack<UserControl>();
 			_selectedIndexStack = new Stack<int>();
 			_window = window;
 
             
-            SynchronizationFolder = Path.Combine(Environment.GetFolderPath(os), "Mon sysaTia");
+            SynchronizationFolder = Path.Combine(Environment.GetFolderPath(parentFolder), "Mon sysaTia");
 			
 			SelectedIndex = 0;
 			LastName = "";
@@ -653,9 +653,9 @@ namespace Telmeria.Sysatia.Sync.WPF.ViewModel.HowTo
         /// </summary>
         private bool CanAccountCreationNextStep()
         {
-            if ((_lastName.Length == 0 || _lastName.Count(c => c == ' ' || c == '\t') == _lastName.Length))
+            if (_lastName.Length == 0 || _lastName.Count(c => c == ' ' || c == '\t') == _lastName.Length)
                 return false;
-            if ((_firstName.Length == 0 || _firstName.Count(c => c == ' ' || c == '\t') == _firstName.Length))
+            if (_firstName.Length == 0 || _firstName.Count(c => c == ' ' || c == '\t') == _firstName.Length)
                 return false;
             return _acceptConditions &&
                    new RegexUtilities().IsValidEmail(_mail);

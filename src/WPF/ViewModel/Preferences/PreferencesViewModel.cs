@@ -93,7 +93,7 @@ namespace Telmeria.Sysatia.Sync.WPF.ViewModel.Preferences
             SelectFilters = new RelayCommand<Window>(ShowSelectiveSync);
             SelectFolderToSynchronize = new RelayCommand<Window>(ShowSynchronizationFolderSelection);
 
-            HasMultipleContainers = Model.Instance.PathController.HasMultipleContaniers;
+            HasMultipleContainers = Model.Instance.PathController.HasMultipleContainers;
 
             // Both the folder and the selective sync view model are bound to the synchronized
             // directory named "default".
