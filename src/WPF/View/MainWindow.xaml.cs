@@ -48,8 +48,8 @@ namespace Telmeria.Sysatia.Sync.WPF.View
 			// Removing a freshly created delegate works because delegate equality compares target
 			// and method, not instance.
 			_animatedIcon.Icon.BalloonTipClicked -= Icon_BalloonTipClicked;
-			_animatedIcon.Icon.MouseClick -= new WindowsForms.MouseEventHandler(Systray_MouseClick);
-			_animatedIcon.Icon.MouseDoubleClick -= new WindowsForms.MouseEventHandler(Systray_MouseClick);
+			_animatedIcon.Icon.MouseClick -= Systray_MouseClick;
+			_animatedIcon.Icon.MouseDoubleClick -= Systray_MouseClick;
 			Model.Instance.WarnEvent -= Model_WarnEvent;
 			Model.Instance.ConflictEvent -= Model_ConflictEvent;
 			Model.Instance.SynchronizationStatusEvent -= Model_SynchronizationStatusEvent;
@@ -90,8 +90,8 @@ namespace Telmeria.Sysatia.Sync.WPF.View
 
 			var menu = new SystrayContextMenu(_mainWindowViewModel);
 			_animatedIcon.Icon.ContextMenu = menu;
-			_animatedIcon.Icon.MouseClick += new WindowsForms.MouseEventHandler(Systray_MouseClick);
-			_animatedIcon.Icon.MouseDoubleClick += new WindowsForms.MouseEventHandler(Systray_MouseClick);
+			_animatedIcon.Icon.MouseClick += Systray_MouseClick;
+			_animatedIcon.Icon.MouseDoubleClick += Systray_MouseClick;
 
 			_progressTimer = new System.Timers.Timer(1000.0);
 			_progressTimer.Elapsed += _progressTimer_Elapsed;
