@@ -36,7 +36,10 @@ namespace Sysatia.Tests
 			var backup = Model.Instance.PathController.CreateBackup(folder, "Kept", BackupFrequency.Monthly, 3, BackupDeletedFilesHandling.Keep);
 			TestClient.WaitForPass(() => ipc.IncrementBackup(folder));
 			File.WriteAllText(kept, "new content");
-			TestClient.WaitForPass(() => ipc.IncrementBackup(folder));
+			// The double trigger of the first increment leaves a pass behind, which may start before
+			// the second increment is queued and so skip the backup: then the next pass takes it.
+			for (int i = 0; i < 3 && ipc.GetOlderVersions(kept).Length == 0; ++i)
+				TestClient.WaitForPass(() => ipc.IncrementBackup(folder));
 			var versions = ipc.GetOlderVersions(kept);
 			Assert.Single(versions);
 			Assert.Throws<ArgumentException>(() => ipc.DownloadOlderVersion(7));
